@@ -1,0 +1,19 @@
+using System;
+
+namespace Zenvitor.ZalveTec
+{
+    /// <summary>
+    /// Lazily creates one shared T; the null check is not locked, so concurrent first calls can
+    /// create more than one.
+    /// </summary>
+    public class SingletonBase<T> where T : new()
+    {
+        static T insatance;
+        public static T GetInstance()
+        {
+            if (insatance == null)
+                insatance = Activator.CreateInstance<T>();
+            return insatance;
+        }
+    }
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows.Controls;
+using Zenvitor.ZalveTec.ViewModel;
+
+namespace Zenvitor.ZalveTec.Views
+{
+    /// <summary>
+    /// UsbPage.xaml 的交互逻辑
+    /// </summary>
+    public partial class UsbPage : Page
+    {
+        public static UsbPage GetInstance()
+        {
+            return SingletonBase<UsbPage>.GetInstance();
+        }
+
+        public UsbPage()
+        {
+            InitializeComponent();
+            this.DataContext = new UsbPageViewModel();
+        }
+    }
+
+    public partial class RemotePage : Page
+    {
+        public static RemotePage GetInstance()
+        {
+            return SingletonBase<RemotePage>.GetInstance();
+        }
+
+        public RemotePage()
+        {
+            InitializeComponent();
+            this.DataContext = new RemotePageViewModel();
+        }
+    }
+
+    public partial class DrawingPage : Page
+    {
+        public static DrawingPage GetInstance()
+        {
+            return SingletonBase<DrawingPage>.GetInstance();
+        }
+
+        public DrawingPage()
+        {
+            InitializeComponent();
+            this.DataContext = new DrawingPageViewModel();
+        }
+
+    }
+
+    /// <summary>
+    /// GuidePage.xaml 的交互逻辑
+    /// </summary>
+    public partial class GuidePage : Page
+    {
+        public static GuidePage GetInstance()
+        {
+            return SingletonBase<GuidePage>.GetInstance();
+        }
+
+        public GuidePage()
+        {
+            InitializeComponent();
+            this.DataContext = new GuidePageViewModel();
+
+        }
+
+        private void Storyboard_Completed(object sender, EventArgs e)
+        {
+            // Runs on every completion of the storyboard, so the guide is hidden even after the
+            // first launch.
+            ViewModelLocator.Instance.Main.ShowGuidePage = false;
+            if (AppSettings.IsFirstLanuch)
+            {
+                global::ZalveTec.MainWindow.Instance.StartTips();
+                NavigationServiceHelper.NavigateToPage(FrameType.PinCode);
+                // Cleared only after the tips and PIN-code page start, so a later completion skips
+                // this block.
+                AppSettings.IsFirstLanuch = false;
+                // The two-second wait runs in the background and nothing awaits it. After the
+                // delay, the promotion call runs on a thread-pool thread, not the UI thread.
+                Task.Factory.StartNew(async () =>
+                {
+                    await Task.Delay(2000);
+                    Account.ShowPromoteLocal(1);
+                });
+            }
+        }
+    }
+}
