@@ -65,7 +65,7 @@ namespace TaskschDemo
                             // BaseDirectory ends with a separator, so the first GetDirectoryName
                             // only strips it and the second yields the parent folder; with just
                             // one call the exe would be looked for beside this tool.
-                            string exePath = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(startPath)), "Letsview.exe");
+                            string exePath = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(startPath)), "ZalveTec.exe");
                             if (!File.Exists(exePath))
                             {
                                 Console.WriteLine("file not exists");
