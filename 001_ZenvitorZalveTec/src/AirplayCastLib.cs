@@ -185,6 +185,9 @@ namespace Zenvitor.ZalveTec
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 	public delegate void WXCastOnFirstVideoFrame(int connectId, int width, int height);
 
+	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+	public delegate void WXCastOnLogCallback(int level, string log);
+
 	/// <summary>
 	/// Layout matches the Win32 RECT: four 32-bit ints in left, top, right, bottom order.
 	/// </summary>

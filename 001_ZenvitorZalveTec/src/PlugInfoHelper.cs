@@ -1,6 +1,5 @@
 using Zenvitor.ZalveTec.AppClasses;
 using Zenvitor.ZalveTec.Helper;
-using Zenvitor.ZalveTec.HistoryVideo;
 using Zenvitor.ZalveTec.Models;
 using Zenvitor.ZalveTec.Utils;
 using Newtonsoft.Json;

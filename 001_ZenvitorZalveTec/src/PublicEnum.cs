@@ -184,6 +184,10 @@ namespace Zenvitor.ZalveTec
         /// <summary>
         /// 企业版页面-购买按钮
         /// </summary>
-        QYButton = 10
+        QYButton = 10,
+        QYYear = 11,
+        QYMonth = 12,
+        VipYear = 13,
+        VipMonth = 14
     }
 }

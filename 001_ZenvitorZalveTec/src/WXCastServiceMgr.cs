@@ -545,6 +545,8 @@ namespace Zenvitor.ZalveTec
                 info.ConnectedId = connectId;
             }
 
+            DelegateHelper.OnDeviceConnected?.Invoke();
+
             if (!GetConnectDeviceInfo(deviceId).IsPushOut)
             {
                 string name = info.Name ?? "Letsview";
@@ -557,13 +559,13 @@ namespace Zenvitor.ZalveTec
             }
             else
             {
-                if (pushErrorPairs.ContainsKey(connectId))
+                if (pushErrorPairs.ContainsKey(deviceId))
                 {
-                    pushErrorPairs[connectId] = PushError.NoError;
+                    pushErrorPairs[deviceId] = PushError.NoError;
                 }
-                if (pushPairs.ContainsKey(connectId))
+                if (pushPairs.ContainsKey(deviceId))
                 {
-                    pushPairs[connectId].Release();
+                    pushPairs[deviceId].Release();
                 }
 
                BehaviorData.AddEventEX("ShareScreenPage", "shareDevice", BehaviorData.GetDeviceType(info.Type));

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Zenvitor.ZalveTec.Localization;
-using Zenvitor.ZalveTec.ScreenRecord;
 
 namespace Zenvitor.ZalveTec.GroupControl
 {

@@ -1,15 +1,9 @@
-using Zenvitor.ZenbeVexHD.View.Control;
 using GalaSoft.MvvmLight.Command;
-using Letsview.Common;
-using Letsview.Utils;
 using System;
 using System.ComponentModel;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Input;
-using System.Windows.Media;
 
 namespace Zenvitor.ZalveTec.GroupControl
 {

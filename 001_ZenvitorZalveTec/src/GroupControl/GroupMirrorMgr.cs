@@ -1,11 +1,9 @@
 using Zenvitor.ZalveTec.AppClasses;
 using Zenvitor.ZalveTec.Controls;
 using Zenvitor.ZalveTec.Localization;
-using Zenvitor.ZalveTec.RestClient.Service.TokenServices;
 using Zenvitor.ZalveTec.Utils;
 using Zenvitor.ZalveTec.Views;
 using log4net;
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -15,11 +13,8 @@ using System.Management;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Input;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using ZalveTec;
 
 namespace Zenvitor.ZalveTec.GroupControl
 {

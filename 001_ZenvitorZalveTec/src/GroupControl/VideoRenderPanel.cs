@@ -458,8 +458,8 @@ namespace Zenvitor.ZalveTec.GroupControl
             var dev = TouchDevice;
             if (dev != null && dev.IsConnected && !TouchInputSuspended)
             {
-                // vscroll 正向 = 滚轮上
-                var vscroll = (short)(e.Delta > 0 ? 1 : -1);
+                // vscroll 正向 = 滚轮上；该字段是 16 位定点数，服务端再乘 16，2048 即一整格
+                var vscroll = (short)(e.Delta > 0 ? 2048 : -2048);
                 // 滚轮落点：鼠标当前位置（不需要先按下）
                 if (TryMapMouseToFrame(e.X, e.Y, out var sx, out var sy))
                 {

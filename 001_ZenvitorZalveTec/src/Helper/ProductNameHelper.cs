@@ -1,6 +1,3 @@
-using Zenvitor.ZalveTec.UI;
-using Zenvitor.ZalveTec.UI.ViewModel;
-using Zenvitor.ZalveTec.UI.Windows;
 using System;
 
 namespace Zenvitor.ZalveTec.Helper

@@ -117,6 +117,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             ConnectDeviceName = name;
             RefuseStr = LangEx.Get("Refuse") + $"({ 15 - timerCount}s)";
             AccessStr = LangEx.Get("Allow");
+            ChangeLang();
             RefusedCommand = new RelayCommand(RefusedCommandImp);
             AccessCommand = new RelayCommand(AccessCommandImp);
             refuseTimer.Start();

@@ -1,7 +1,6 @@
 using Zenvitor.ZalveTec.AppClasses;
 using Zenvitor.ZalveTec.Localization;
 using Zenvitor.ZalveTec.Models;
-using Zenvitor.ZalveTec.Other;
 using Zenvitor.ZalveTec.Utils;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -463,8 +462,6 @@ namespace Zenvitor.ZalveTec.ViewModel
             foreach (var item in SettingHelper.GetAudioInputList())
             {
                 var c = new ComboBoxInfo { DisplayName = item };
-                // Duplicates are dropped only if ComboBoxInfo compares by value; with plain
-                // reference equality every entry is added.
                 if (!list.Contains(c))
                     list.Add(c);
             }

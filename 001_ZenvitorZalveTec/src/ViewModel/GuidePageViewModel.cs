@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight.CommandWpf;
 using Zenvitor.ZalveTec.AppClasses;
 using Zenvitor.ZalveTec.Localization;
 using System.Net.NetworkInformation;
-using Zenvitor.ObnoRa.MirrorService;
 using System.Windows;
 using Zenvitor.ZalveTec.Models;
 using ZalveTec;

@@ -116,6 +116,16 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// </summary>
         private bool canShowBtn = true;
 
+        private bool? windowResult;
+        /// <summary>
+        /// 引导窗口结果：true 表示关闭引导并开始控制。
+        /// </summary>
+        public bool? WindowResult
+        {
+            get { return windowResult; }
+            set { Set(ref windowResult, value); }
+        }
+
         public RelayCommand RetryCommand
         {
             get;
@@ -202,6 +212,8 @@ namespace Zenvitor.ZalveTec.ViewModel
 
         private void RetryCommandImp()
         {
+            // Closes the guide with true; the page then starts control as its start button does.
+            WindowResult = true;
         }
 
         /// <summary>

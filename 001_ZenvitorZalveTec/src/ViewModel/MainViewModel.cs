@@ -4,7 +4,6 @@ using Zenvitor.ZalveTec.GroupControl;
 using Zenvitor.ZalveTec.Helper;
 using Zenvitor.ZalveTec.Utils;
 using Zenvitor.ZalveTec.Views;
-using Zenvitor.ZalveTec.Views.DialogViews;
 using Zenvitor.ZalveTec.Views.ExpanderPages;
 using Zenvitor.CommUtilities.Native;
 using ZalveTec;
@@ -513,7 +512,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         private void SettingCommandImp()
         {
             BehaviorData.AddEventEX("ClickMenu" , "setting" , "1");
-            ExpanderHelper.ShowExpanderPage(Views.ExpanderPages.ExpanderContentEnum.Setting);
+            ExpanderHelper.ShowExpanderPage(ExpanderContentEnum.Setting);
         }
         /// <summary>
         /// Log files are attached on a best-effort basis: a missing log folder or a read error is
@@ -737,6 +736,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             BehaviorData.AddEventEX("StartLetsView" , "successExit" , "1");
             BehaviorData.AddEventEX("Sidebar" , MainWindow.Instance.IsSidebarShow() ? "show" : "hide" , "1");
             GroupMirrorMgr.Instance.CleanupOnMainWindowClosing();
+            SingleUsbMirrorLauncher.CleanupOnAppExit();
             MainWindow.Instance.Hide();
 
             DelegateHelper.OnCloseUsb?.Invoke();

@@ -68,6 +68,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             timerCount = 0;
 
             WindowLogo = ImageResFileHelper.GetMulianSvgImage("helpIconRed");
+            ChangeLang();
 
             DescribeStr = LangEx.Get("bonjourServiceAbnormal");
             // The label starts at "(15s)", since timerCount is 0 here.
@@ -87,8 +88,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         }
 
         /// <summary>
-        /// RefuseStr and DescribeStr are not refreshed here. RefuseStr is rebuilt on the next tick,
-        /// and WindowTitle is set only here.
+        /// RefuseStr and DescribeStr are not refreshed here. RefuseStr is rebuilt on the next tick.
         /// </summary>
         protected override void ChangeLang()
         {

@@ -17,10 +17,8 @@ using Zenvitor.ZalveTec.Models;
 using Zenvitor.ZalveTec.AppClasses;
 using Zenvitor.ZalveTec.Controls;
 using Zenvitor.ZalveTec.Utils;
-using Zenvitor.WindowsApi.NativeLog;
 using System.Text;
 using System.Windows.Interop;
-using Zenvitor.WindowsApi.Utils;
 using System.Windows.Threading;
 
 namespace Zenvitor.ZalveTec.ViewModel
@@ -1178,14 +1176,14 @@ namespace Zenvitor.ZalveTec.ViewModel
                     break;
                 case 2:
                     // A negative sourceId means adding the monitor failed, and the shared history
-                    // error with its 3-second timer is shown. MirrorScreenEx is set before this
-                    // check, so it is set even on failure.
+                    // error with its 3-second timer is shown.
                     var sourceId = WXCastLib.WXAddMonitor();
-                    WXCastServiceMgr.MirrorScreenEx = true;
                     if (sourceId >= 0)
                     {
+                        WXCastServiceMgr.MirrorScreenEx = true;
                         BehaviorData.AddEventEX("PasskeyConnectPage", "startScreenEx", "1");
                         WXCastServiceMgr.ScreenCapture(sourceId);
+                        WXCastServiceMgr.SetPushOutFlag(id);
                         WXCastServiceMgr.PushWindow(id);
                     }
                     else

@@ -244,7 +244,7 @@ namespace Zenvitor.ZalveTec.ViewModel
                     log.Error(e.ToString());
                 }
 
-                BehaviorData.AddEventEX("ModuleClickDrawing", p.Plug_id == 422 ? "downloadDrawing" : "downloadRemote", "1");
+                BehaviorData.AddEventEX(p.Plug_id == 422 ? "ModuleClickDrawing" : "ModuleClickRemote", p.Plug_id == 422 ? "downloadDrawing" : "downloadRemote", "1");
 
                 DownLoadPlug();
             });

@@ -331,7 +331,10 @@ namespace Zenvitor.ZalveTec.ViewModel
                 // The extra monitor only exists in extended-screen mode, so it is removed only
                 // then and before the stream is stopped.
                 if (WXCastServiceMgr.MirrorScreenEx)
+                {
                     WXCastLib.WXRemoveMonitor();
+                    WXCastServiceMgr.MirrorScreenEx = false;
+                }
 
                 WXCastServiceMgr.preConnectedInfo.Remove(deviceId);
                 WXCastServiceMgr.StopStream(deviceInfo.ConnectedId);

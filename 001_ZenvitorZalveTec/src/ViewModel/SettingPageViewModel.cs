@@ -1214,9 +1214,11 @@ namespace Zenvitor.ZalveTec.ViewModel
                         break;
                     case "AutoRunExe":
                         AppSettings.AutoRunExe = AutoRunExe;
+                        TaskHelper.RunAdminExe(AutoRunExe);
                         break;
                     case "SetTopmost":
                         AppSettings.Topmost = SetTopmost;
+                        global::ZalveTec.MainWindow.Instance.Topmost = SetTopmost;
                         break;
                     case "SetCloseConfirm":
                         AppSettings.CloseConfirm = SetCloseConfirm;

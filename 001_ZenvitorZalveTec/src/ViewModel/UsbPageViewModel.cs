@@ -153,6 +153,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             GroupControlCommand = new RelayCommand(GroupControlCommandImp, false);
 
             FuncImage1 = ImageResFileHelper.GetPngImage("usbControlImage", true);
+            wifiControl = AppSettings.UseWifiControl;
             ButtonStr = LangEx.Get("startControlButton");
             GroupCpntrolStr = LangEx.Get("groupCpntrolStr");
 
@@ -283,7 +284,10 @@ namespace Zenvitor.ZalveTec.ViewModel
         {
             BehaviorData.AddCount("click_usbDebugginghelp", 1);
             GuideUsbConnect dialog = new GuideUsbConnect();
-            dialog.ShowDialog();
+            if (dialog.ShowDialog() == true)
+            {
+                StartPlugCommandImp();
+            }
         }
 
         /// <summary>

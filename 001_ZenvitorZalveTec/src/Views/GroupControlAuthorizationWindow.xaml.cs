@@ -1,4 +1,5 @@
 using System.Windows;
+using Zenvitor.ZalveTec.Localization;
 
 namespace Zenvitor.ZalveTec.Views
 {
@@ -15,6 +16,9 @@ namespace Zenvitor.ZalveTec.Views
         public GroupControlAuthorizationWindow()
         {
             InitializeComponent();
+            TxtTitle.Text = LangEx.Get("groupCpntrolStr");
+            BtnAgree.Content = LangEx.Get("Allow");
+            BtnRefuse.Content = LangEx.Get("Refuse");
         }
         private void BtnAgree_Click(object sender, RoutedEventArgs e)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
+using Zenvitor.ZalveTec.Localization;
 
 namespace Zenvitor.ZalveTec.Views
 {
@@ -23,6 +24,7 @@ namespace Zenvitor.ZalveTec.Views
         public TrialControlWindow()
         {
             InitializeComponent();
+            BtnUpgrade.Content = LangEx.Get("upgradePro");
 
             timer = new System.Windows.Threading.DispatcherTimer();
             timer.Tick += new EventHandler(Timer_Tick);
@@ -101,7 +103,7 @@ namespace Zenvitor.ZalveTec.Views
                         // Adds back the taskbar's size in WPF units, e.g. a 60 px bottom taskbar
                         // at scale 1.5 moves the window down by 40.
                         Left = screenWidth - this.Width + GetWidthLeftRight() / DpiHelper.DpiScaleFactorX;
-                        Top = screenHeight - this.Height + GetHeightTopRight() / DpiHelper.DpiScaleFactorX;
+                        Top = screenHeight - this.Height + GetHeightTopRight() / DpiHelper.DpiScaleFactorY;
                     break;
                 }
 

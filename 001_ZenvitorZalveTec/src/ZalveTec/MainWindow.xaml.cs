@@ -60,6 +60,7 @@ namespace ZalveTec
             MaxHeight = SystemParameters.PrimaryScreenHeight;
 
             DataContext = ViewModelLocator.Instance.Main;
+            Topmost = AppSettings.Topmost;
 
             CommandBindings.Add(new CommandBinding(SystemCommands.CloseWindowCommand, (_, __) => SystemCommands.CloseWindow(this)));
             CommandBindings.Add(new CommandBinding(SystemCommands.MinimizeWindowCommand, (_, __) => SystemCommands.MinimizeWindow(this)));
@@ -70,6 +71,7 @@ namespace ZalveTec
             ExpanderHelper.InitExpander(this.expThin);
 
             this.UpdateNotifyMenuItem();
+            Zenvitor.ZalveTec.Localization.Localization.Instance.LanguageChanged += (s, e) => this.UpdateNotifyMenuItem();
             this.LayoutWindow();
 
             // Opens the sidebar on the pin-code item; the call does nothing if the column is
@@ -171,6 +173,9 @@ namespace ZalveTec
         {
             Application.Current.Dispatcher?.Invoke(() =>
             {
+                // A begun storyboard holds the column width; removing it lets the width below
+                // apply.
+                (FindResource("showColumn") as Storyboard).Remove();
                 workspace.Width = new GridLength(0);
             });
         }
@@ -244,9 +249,9 @@ namespace ZalveTec
             // device-independent units; a window that fits keeps its XAML size.
             if (this.Width > screen.WorkingArea.Width / dpiFactorX || this.Height > screen.WorkingArea.Height / dpiFactorY)
             {
-                // Integer division of the working-area sizes, so this is true only when width is
-                // at least twice the height; otherwise the portrait branch runs.
-                if (screen.WorkingArea.Width / screen.WorkingArea.Height > 1)
+                // Landscape working areas (wider than high) take this branch; the others take the
+                // portrait branch.
+                if ((double)screen.WorkingArea.Width / screen.WorkingArea.Height > 1)
                 {
                     // Landscape branch: height is 70% of the working area, width follows the
                     // ratio. Example: 1040 high at scale 1 gives 728 high and about 1177 wide.

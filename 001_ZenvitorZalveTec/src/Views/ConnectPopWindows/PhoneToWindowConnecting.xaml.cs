@@ -10,7 +10,6 @@ using Button = System.Windows.Controls.Button;
 using FontStyle = System.Drawing.FontStyle;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using Point = System.Windows.Point;
-using WindowManagerHelper = Zenvitor.ZalveTec.Utils.WindowManageUtil.WindowManagerHelper;
 
 namespace Zenvitor.ZalveTec.Views.ConnectPopWindows
 {
@@ -57,7 +56,7 @@ namespace Zenvitor.ZalveTec.Views.ConnectPopWindows
                 // Height + 40.
                 default:
                     this.Left = workW - this.Width + GetWidthLeftRight() / DpiHelper.DpiScaleFactorX;
-                    this.Top = workH - this.Height + GetHeightTopRight() / DpiHelper.DpiScaleFactorX;
+                    this.Top = workH - this.Height + GetHeightTopRight() / DpiHelper.DpiScaleFactorY;
                     break;
             }
         }

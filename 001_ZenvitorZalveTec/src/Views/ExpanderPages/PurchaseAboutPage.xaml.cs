@@ -1,4 +1,3 @@
-using Zenvitor.ZalveTec.Common;
 using Zenvitor.ZalveTec.ViewModel;
 using System.Windows.Controls;
 

@@ -1,4 +1,3 @@
-using Zenvitor.ZalveTec.Common;
 using System.Windows;
 
 namespace Zenvitor.ZalveTec.Views.PhoneWindows
