@@ -24,8 +24,8 @@ namespace Zenvitor.ZalveTec.AppClasses
         public static Action<int> OnActivateReceiveWindow;
 
         /// <summary>
-        /// Lets the promotion in RemoveConnectInfo show only the first time the list empties in
-        /// this process; the main window is restored every time.
+        /// Lets the resume-and-promote step in RemoveConnectInfo run only the first time the list
+        /// empties in this process; later times just navigate.
         /// </summary>
         private static int index = 0;
 
@@ -79,10 +79,10 @@ namespace Zenvitor.ZalveTec.AppClasses
                     // Only removing the last connection leads back to the main page.
                     if (connectInfos.Count < 1)
                     {
-                        ViewModelLocator.Instance.Main.ResumeMainWin();
                         if (index == 0)
                         {
                             index++;
+                            ViewModelLocator.Instance.Main.ResumeMainWin();
                             Account.ShowPromoteLocal(2);
                         }
                         NavigationServiceHelper.NavigateToMainPage();
