@@ -15,6 +15,8 @@ namespace TaskschDemo.Tests
         string Store => Path.Combine(root, "store");
         string MainExe => Path.Combine(root, "ZalveTec.exe");
         string TaskFile(string name) => Path.Combine(Store, name + ".xml");
+        // The one task that "run" registers, under the name the tool gives it.
+        string RegisteredTask => Directory.GetFiles(Store, "*.xml").Single(f => f != TaskFile("TestTask"));
 
         public ProgramTests()
         {
@@ -49,7 +51,8 @@ namespace TaskschDemo.Tests
         public void Run_RegistersTheTask_AndRunAgainOnlyReEnablesIt()
         {
             Run("run");
-            var task = XDocument.Load(TaskFile("LetsViewTask")).Root;
+            string path = RegisteredTask;
+            var task = XDocument.Load(path).Root;
             Assert.Equal("true", (string)task.Attribute("Enabled"));
             Assert.Equal(new[] { "LogonTrigger:", "BootTrigger:", "SessionStateChangeTrigger:SessionUnlock", "SessionStateChangeTrigger:ConsoleConnect" },
                 task.Element("Triggers").Elements().Select(t => t.Name + ":" + (string)t.Attribute("StateChange")));
@@ -64,10 +67,10 @@ namespace TaskschDemo.Tests
             // A disabled task with an old definition is enabled again and otherwise kept as it is.
             task.SetAttributeValue("Enabled", false);
             task.Element("Description").Value = "old";
-            File.WriteAllText(TaskFile("LetsViewTask"), task.ToString());
+            File.WriteAllText(path, task.ToString());
             Run("run");
             task.SetAttributeValue("Enabled", true);
-            Assert.Equal(task.ToString(), XDocument.Load(TaskFile("LetsViewTask")).Root.ToString());
+            Assert.Equal(task.ToString(), XDocument.Load(path).Root.ToString());
         }
 
         [Theory]
@@ -77,11 +80,12 @@ namespace TaskschDemo.Tests
         public void StopAndNoArgument_DeleteTheTaskAndTestTask_OtherArgumentsTouchNothing(string arg, bool kept)
         {
             Run("run");
-            File.Copy(TaskFile("LetsViewTask"), TaskFile("TestTask"));
-            string before = File.ReadAllText(TaskFile("LetsViewTask"));
+            string path = RegisteredTask;
+            File.Copy(path, TaskFile("TestTask"));
+            string before = File.ReadAllText(path);
             Run(arg);
             Assert.Equal(kept, File.Exists(TaskFile("TestTask")));
-            Assert.Equal(kept ? before : null, File.Exists(TaskFile("LetsViewTask")) ? File.ReadAllText(TaskFile("LetsViewTask")) : null);
+            Assert.Equal(kept ? before : null, File.Exists(path) ? File.ReadAllText(path) : null);
         }
 
         [Fact]
