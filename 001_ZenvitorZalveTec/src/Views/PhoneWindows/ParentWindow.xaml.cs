@@ -26,9 +26,9 @@ namespace Zenvitor.ZalveTec.Views.PhoneWindows
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(ParentWindow));
 
-        // The save settings are 1-based indexes into these lists.
-        private static readonly string[] PictureFormats = { "png", "jpg" };
-        private static readonly ImageFormat[] PictureImageFormats = { ImageFormat.Png, ImageFormat.Jpeg };
+        // The save settings are 1-based indexes into these lists, in SettingHelper's order.
+        private static readonly string[] PictureFormats = { "jpg", "png" };
+        private static readonly ImageFormat[] PictureImageFormats = { ImageFormat.Jpeg, ImageFormat.Png };
         private static readonly string[] VideoFormats = { "mp4", "mov", "flv" };
         private const int PictureToClipboard = 2;
         private const int VideoAskPath = 2;
