@@ -84,7 +84,6 @@ namespace ZalveTec
                 return;
             }
 
-            Zenvitor.ZalveTec.Localization.Localization.Instance.ChangeLanguage(AppSettings.Language);
             Account.Initialize();
             PlugInfoHelper.InitialData();
 

@@ -12,14 +12,6 @@ namespace Zenvitor.ZalveTec
 
         public static double DpiScaleFactorY { get; private set; }
 
-        /// <summary>
-        /// The screen is scaled above 100 %.
-        /// </summary>
-        public static bool Scaled
-        {
-            get { return DpiScaleFactorX > 1 || DpiScaleFactorY > 1; }
-        }
-
         static DpiHelper()
         {
             DpiScaleFactorX = 1;

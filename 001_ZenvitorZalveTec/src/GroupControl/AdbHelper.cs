@@ -21,7 +21,6 @@ namespace Zenvitor.ZalveTec.GroupControl
         public class AdbDeviceEntry
         {
             public string Serial { get; set; }
-            public string State { get; set; }
             public string Model { get; set; }
             /// <summary>与 GroupMirrorMgr 同一规则：序列号不含 ':' 即为 USB 连接。</summary>
             public bool IsUsb => !string.IsNullOrEmpty(Serial) && Serial.IndexOf(':') < 0;
@@ -121,7 +120,6 @@ namespace Zenvitor.ZalveTec.GroupControl
                 list.Add(new AdbDeviceEntry
                 {
                     Serial = parts[0],
-                    State = parts[1],
                     Model = model?.Substring("model:".Length),
                 });
             }

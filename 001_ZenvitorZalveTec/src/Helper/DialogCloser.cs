@@ -47,33 +47,16 @@ namespace Zenvitor.ZalveTec.Helper
         }
 
         /// <summary>
-        /// A result set before the window is shown waits for Loaded. A window shown with Show
-        /// rather than ShowDialog cannot take a DialogResult and is just closed, and one already closed is left alone.
+        /// Every window served is opened with ShowDialog; one already closed is left alone.
         /// </summary>
         private static void Apply(Window window, bool? result)
         {
-            if (!window.IsLoaded)
-            {
-                RoutedEventHandler handler = null;
-                handler = (s, a) =>
-                {
-                    window.Loaded -= handler;
-                    window.Dispatcher.BeginInvoke(new Action(() => Apply(window, result)));
-                };
-                window.Loaded += handler;
-                return;
-            }
-
             try
             {
                 window.DialogResult = result;
             }
             catch (InvalidOperationException)
             {
-                if (window.IsVisible)
-                {
-                    window.Close();
-                }
             }
         }
     }

@@ -19,10 +19,5 @@ namespace Zenvitor.ZalveTec.Models
         {
             return ((DisplayName ?? "").GetHashCode() * 397) ^ (LanguageName ?? "").GetHashCode();
         }
-
-        public override string ToString()
-        {
-            return DisplayName;
-        }
     }
 }
