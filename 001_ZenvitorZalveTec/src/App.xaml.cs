@@ -28,6 +28,11 @@ namespace ZalveTec
         /// </summary>
         private static Mutex singleInstance;
 
+        /// <summary>
+        /// Handed to the new copy by the tray's Restart.
+        /// </summary>
+        public const string RestartArgument = "/restart";
+
         private static readonly Version AppVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
         public static string Name
@@ -78,7 +83,7 @@ namespace ZalveTec
             InitLog();
             log.InfoFormat("{0} {1} starting", Name, ShowVersion);
 
-            if (!TakeSingleInstance())
+            if (!TakeSingleInstance(Array.IndexOf(e.Args, RestartArgument) >= 0))
             {
                 Shutdown();
                 return;
@@ -115,10 +120,10 @@ namespace ZalveTec
         /// <summary>
         /// True when this is the only copy. Otherwise the running copy's main window, found through
         /// the handle it stored, gets WM_COPYDATA, which restores it, and false is returned. A copy
-        /// whose window is hidden is shutting down (for example a restart from the tray), so this
-        /// one waits for it to end and then runs.
+        /// whose window is hidden is shutting down, so this one waits for it to end and then runs;
+        /// a restart from the tray waits for the old copy to end whether its window shows or not.
         /// </summary>
-        private static bool TakeSingleInstance()
+        private static bool TakeSingleInstance(bool restarting)
         {
             bool createdNew;
             singleInstance = new Mutex(true, SingleInstanceName, out createdNew);
@@ -128,7 +133,7 @@ namespace ZalveTec
             }
 
             IntPtr hwnd = AppSettings.ReadMainWindowHandle();
-            if (IsWindowVisible(hwnd))
+            if (!restarting && IsWindowVisible(hwnd))
             {
                 var data = new COPYDATASTRUCT();
                 SendMessage(hwnd, WM_COPYDATA, IntPtr.Zero, ref data);
@@ -138,7 +143,7 @@ namespace ZalveTec
 
             try
             {
-                return singleInstance.WaitOne(TimeSpan.FromSeconds(10));
+                return singleInstance.WaitOne(restarting ? Timeout.InfiniteTimeSpan : TimeSpan.FromSeconds(10));
             }
             catch (AbandonedMutexException)
             {

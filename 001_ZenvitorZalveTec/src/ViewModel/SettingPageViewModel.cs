@@ -52,6 +52,11 @@ namespace Zenvitor.ZalveTec.ViewModel
 
         private bool ShowPlaceText;
 
+        /// <summary>
+        /// Set while the constructor loads the stored values, so loading them acts on nothing.
+        /// </summary>
+        private bool loading;
+
         private double tipBorderOpacity;
 
         public double TipBorderOpacity
@@ -469,6 +474,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         public SettingPageViewModel()
         {
             #region 获取配置文件数据
+            loading = true;
             // The startup registry entry is read first so the checkbox reflects what the system
             // actually has rather than a stale stored flag.
             AppSettings.AutoStart = AutoRunHelper.IsExistKey();
@@ -521,6 +527,7 @@ namespace Zenvitor.ZalveTec.ViewModel
 
 
             #endregion
+            loading = false;
             // Runs after every setting has been loaded so the paid-option rollback sees the stored
             // values and writes the downgraded ones back through OnSettingChange.
             if (!Account.IsActived)
@@ -1049,6 +1056,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             HotKeyTopMost = SettingHelper.DefaultHotKeyTopMost;
             HotKeyScreenShot = SettingHelper.DefaultHotKeyScreenShot;
             HotKeySimpleMode = SettingHelper.DefaultHotKeySimpleMode;
+            HotKeyHelper.InitHotKey(global::ZalveTec.MainWindow.Instance.Handle);
         }
 
         /// <summary>
@@ -1204,6 +1212,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             // AppSettings. The work is marshalled to the UI dispatcher because resets and
             // account-status callbacks may arrive off the UI thread and this path can open a modal
             // tip window.
+            if (loading) { return; }
             Application.Current.Dispatcher.Invoke(delegate
             {
                 switch (name)

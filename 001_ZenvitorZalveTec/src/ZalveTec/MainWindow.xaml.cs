@@ -397,9 +397,9 @@ namespace ZalveTec
         private void NotifyRestart_Click(object sender, EventArgs e)
         {
             // Shutdown is asynchronous in WPF, so the new process starts while this one is still
-            // ending.
+            // ending; the argument makes it wait for this one to end.
             Application.Current.Shutdown();
-            Process.Start(Application.ResourceAssembly.Location);
+            Process.Start(Application.ResourceAssembly.Location, App.RestartArgument);
         }
 
         private void OnMenuItemExitClick(object sender, EventArgs e)
