@@ -584,6 +584,12 @@ namespace Zenvitor.ZalveTec
             DeviceInfo info = GetConnectDeviceInfo(deviceId);
             info.IsConnected = false;
             info.ConnectedId = 0;
+            // An extend session's virtual monitor goes with it, as on the share page's Stop.
+            if (info.IsPushOut && MirrorScreenEx)
+            {
+                WXCastLib.WXRemoveMonitor();
+                MirrorScreenEx = false;
+            }
             info.IsPushOut = false;
 
             bool status1 = DeviceInfos.Any(info1 => info1.IsConnected);

@@ -425,6 +425,9 @@ namespace Zenvitor.ZalveTec.ViewModel
                 {
                     trial = null;
                 }
+                // Closing the window by hand ends mirroring as the timeout does; a stopped
+                // session's id is stale by then, so its close is ignored.
+                OnTrialTimeout(mode, sessionId);
             };
             trial.Show();
         }

@@ -94,7 +94,7 @@ namespace Zenvitor.ZalveTec.Views.PhoneWindows
             toolBarViewModel.ShotCutEventHandler += (s, e) => ScreenShot();
             toolBarViewModel.EdgedWindowEventHandler += (s, e) => ChangeBlackEdge();
             toolBarViewModel.TrialWindowEventHandler += (s, e) => Account.ShowPurchaseWindow(0, "mirrorWindow");
-            toolBarViewModel.VideoQualityChangedEventHandler += (s, e) => WXCastServiceMgr.SetPreviewQuality((int)s, deviceType, connectId);
+            toolBarViewModel.VideoQualityChangedEventHandler += (s, e) => ChangeVideoQuality((int)s);
             toolBarViewModel.PaintWindowEventHandler += (s, e) => ChangePainting();
             toolBarViewModel.PaintColorEventHandler += (s, e) => ApplyPaintColor(toolBarViewModel.ColorSelectedIndex);
             toolBarViewModel.PaintColorChangedEventHandler += (s, e) => { ApplyPaintColor((int)s); BehaviorData.AddColorSelected((int)s); };
@@ -472,6 +472,27 @@ namespace Zenvitor.ZalveTec.Views.PhoneWindows
             toolBarViewModel.IsRecording = false;
             toolBarViewModel.RecordTime = string.Empty;
             WXCastServiceMgr.WXCastStopRecord(connectId);
+        }
+
+        /// <summary>
+        /// HD and Live are trial options for an account that is not activated: the pick is not
+        /// applied, the selection goes back to SD and the trial-over dialog offers the purchase.
+        /// </summary>
+        private void ChangeVideoQuality(int quality)
+        {
+            if (quality > 0 && !Account.IsActived)
+            {
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    toolBarViewModel.VideoQualitySelectedIndex = 0;
+                    if (new TrialOverDialogWindow { Owner = this }.ShowDialog() == true)
+                    {
+                        Account.ShowPurchaseWindow(0, "mirrorWindow");
+                    }
+                }));
+                return;
+            }
+            WXCastServiceMgr.SetPreviewQuality(quality, deviceType, connectId);
         }
 
         /// <summary>
