@@ -112,7 +112,7 @@ namespace Zenvitor.ZalveTec
         /// <param name="handle">控件句柄</param>
         public static void ShowPurchaseWindow(int index = 0, string source = "", int handle = -1)
         {
-            BehaviorData.AddEventEX(" VipPurchase", "paySource", source);
+            BehaviorData.AddEventEX("VipPurchase", "paySource", source);
 
             // Shared with ShowPromoteLocal only by name; the counter is per process and starts at
             // zero, so the first call never reaches the coupon branch and the coupon dialog can
@@ -206,7 +206,7 @@ namespace Zenvitor.ZalveTec
             // with the source the passport reports.
             Passport.Instance.OnPassportPurchased += delegate (OrderInfo orderInfo, string sourceFrom)
             {
-                BehaviorData.AddEventEX(" VipPurchase", "paySuccessful", sourceFrom);
+                BehaviorData.AddEventEX("VipPurchase", "paySuccessful", sourceFrom);
             };
 
             // Loaded passport info is reported through the same event as an activation change, so

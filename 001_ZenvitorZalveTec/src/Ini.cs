@@ -146,7 +146,7 @@ namespace Zenvitor.ZalveTec
 		public bool IsContainKey(string section, string keyName)
 		{
 			var result = InnerIni.GetINI(section, keyName, string.Empty, IniFilePath).ToLower().Trim();
-			return string.IsNullOrEmpty(result);
+			return !string.IsNullOrEmpty(result);
 		}
 
 		public Color Get(string section, string keyName, Color defaultValue)

@@ -180,8 +180,6 @@ namespace Zenvitor.ZalveTec
                     value[0] = 29;
                     value[1] = 1;
                     break;
-                // Left Alt and Right Shift both produce {57,0}, so the receiver cannot tell them
-                // apart.
                 case Key.LeftAlt:
                     value[0] = 57;
                     value[1] = 0;
@@ -227,7 +225,7 @@ namespace Zenvitor.ZalveTec
                     value[1] = 0;
                     break;
                 case Key.RightShift:
-                    value[0] = 57;
+                    value[0] = 60;
                     value[1] = 0;
                     break;
                 case Key.RightAlt:
@@ -333,7 +331,7 @@ namespace Zenvitor.ZalveTec
                     value[1] = 0;
                     break;
                 // Numpad digits map to the consecutive codes 144-153, followed by divide,
-                // multiply, add and subtract at 154-157.
+                // multiply, subtract and add at 154-157.
                 case Key.NumPad0:
                     value[0] = 144;
                     value[1] = 0;
@@ -383,11 +381,11 @@ namespace Zenvitor.ZalveTec
                     value[1] = 0;
                     break;
                 case Key.Add:
-                    value[0] = 156;
+                    value[0] = 157;
                     value[1] = 0;
                     break;
                 case Key.Subtract:
-                    value[0] = 157;
+                    value[0] = 156;
                     value[1] = 0;
                     break;
             }

@@ -18,8 +18,8 @@ namespace Zenvitor.ZalveTec
     public static class PlugInfoHelper
     {
         /// <summary>
-        /// Filled from a background task, so items arrive after InitialData returns and may be
-        /// added off the UI thread.
+        /// Filled from a background task, so items arrive after InitialData returns; each is added
+        /// on the UI thread.
         /// </summary>
         public static ObservableCollection<PlugInfo> plugInfos = new ObservableCollection<PlugInfo>();
 
@@ -35,8 +35,8 @@ namespace Zenvitor.ZalveTec
         private const string passportFileName = "passport.userinfo";
 
         /// <summary>
-        /// The try only covers starting the task; exceptions thrown inside the async body, such as
-        /// bad JSON or a missing localization, are not caught or logged here.
+        /// The try only covers starting the task; an exception thrown inside the async body, such
+        /// as bad JSON, ends the loading and is logged when the task faults.
         /// </summary>
         public static void InitialData()
         {
@@ -54,9 +54,9 @@ namespace Zenvitor.ZalveTec
                                 plugInfo.Plug_Installed = File.Exists(plugInfo.Plug_LaunchedPath);
                                 plugInfo.Version = UpdateHelper.GetVersion(plugInfo.Plug_LaunchedPath);
                                 plugInfo.Plug_NeedUpdate = await UpdateHelper.CheckUpdateAsync(plugInfo);
-                                plugInfos.Add(plugInfo);
+                                System.Windows.Application.Current.Dispatcher.Invoke(() => plugInfos.Add(plugInfo));
                             }
-                        }));
+                        })).Unwrap().ContinueWith(t => log.ErrorFormat("get pluginfo error,msg = {0} ", t.Exception.InnerException.Message), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {
@@ -238,6 +238,7 @@ namespace Zenvitor.ZalveTec
                             {
                                 map[pluginfo.Plug_id] = p.Id;
                             }
+                            p.Dispose();
                         }
                     }
                 }
@@ -245,8 +246,8 @@ namespace Zenvitor.ZalveTec
         }
 
         /// <summary>
-        /// Kills every recorded add-on process; the first failure, for example an exited process,
-        /// ends the loop silently and leaves the rest running.
+        /// Kills every recorded add-on process; a failure, for example an exited process, is
+        /// skipped silently and the rest are still killed.
         /// </summary>
         public static void ClosePlug()
         {
@@ -259,8 +260,14 @@ namespace Zenvitor.ZalveTec
                     {
                         foreach (int num in list)
                         {
-                            System.Diagnostics.Process processById = System.Diagnostics.Process.GetProcessById(num);
-                            processById.Kill();
+                            try
+                            {
+                                System.Diagnostics.Process processById = System.Diagnostics.Process.GetProcessById(num);
+                                processById.Kill();
+                            }
+                            catch
+                            {
+                            }
                         }
                     }
                 }
@@ -325,11 +332,13 @@ namespace Zenvitor.ZalveTec
         }
 
         /// <summary>
-        /// Throws if no localization entry matches the language, because Find then returns null.
+        /// Falls back to the English entry when none matches the language; throws if that is
+        /// missing too, because Find then returns null.
         /// </summary>
         private static void LocalizeLayout(PlugInfo plug)
         {
-            PlugLocalize plugLocalize = plug.Plug_Localize.Find((PlugLocalize x) => x.Lang.Equals(GetSettingLanguage()));
+            PlugLocalize plugLocalize = plug.Plug_Localize.Find((PlugLocalize x) => x.Lang.Equals(GetSettingLanguage()))
+                ?? plug.Plug_Localize.Find((PlugLocalize x) => x.Lang.Equals("English"));
             plug.Plug_Describe = plugLocalize.Describe;
             plug.Plug_Tips = Localization.LangEx.Get("PlugInHelper");
             plug.Plug_name = plugLocalize.Name;

@@ -312,9 +312,10 @@ namespace Zenvitor.ZalveTec
             ObservableCollection<T> collection = new ObservableCollection<T>();
             try
             {
-                Stream s = new FileStream(path, FileMode.Open, FileAccess.Read);
-                collection = (ObservableCollection<T>)new BinaryFormatter().Deserialize(s);
-                s.Close();
+                using (Stream s = new FileStream(path, FileMode.Open, FileAccess.Read))
+                {
+                    collection = (ObservableCollection<T>)new BinaryFormatter().Deserialize(s);
+                }
             }
             catch (Exception e)
             {
@@ -440,6 +441,7 @@ namespace Zenvitor.ZalveTec
             if (!Directory.Exists(sourceFolderPath))
             {
                 log.Error(sourceFolderPath + " not exists!");
+                return;
             }
             if (!Directory.Exists(targetFolderPath))
             {
@@ -504,13 +506,20 @@ namespace Zenvitor.ZalveTec
 
                     //do uploading crash log
                     bool uploaded = false;
+                    // The flag is set when the upload ends, failed or not, so the wait below ends too.
                     Task.Factory.StartNew(async () =>
                     {
-                        log.InfoFormat("start upload!");
-                        await Feedback.SubmitFeedback(false);
-                        log.Info("upload complete");
-                        uploaded = true;
-                        log.Info("reset flag");
+                        try
+                        {
+                            log.InfoFormat("start upload!");
+                            await Feedback.SubmitFeedback(false);
+                            log.Info("upload complete");
+                        }
+                        finally
+                        {
+                            uploaded = true;
+                            log.Info("reset flag");
+                        }
                     });
                     while (true)
                     {

@@ -1,8 +1,10 @@
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using Xunit;
 using Zenvitor.ZalveTec;
+using Zenvitor.ZalveTec.AppClasses;
 using Zenvitor.ZalveTec.Models;
 
 namespace ZalveTec.Tests
@@ -46,6 +48,20 @@ namespace ZalveTec.Tests
             Assert.True(d.IsConnected && d.IsPushOut);
 
             Assert.Single(RoundTrip(new ObservableCollection<ParentWindowInfo> { new ParentWindowInfo() }));
+        }
+
+        [Fact]
+        public void DisconnectAllVncRemovesEverySenderAndKeepsTheWindowMirror()
+        {
+            ConnectMgr.connectInfos.Clear();
+            foreach (var (id, type) in new[] { (1, ConnectType.SenderFormVNC), (2, ConnectType.SenderFormWXCast), (3, ConnectType.SenderFormVNC) })
+                ConnectMgr.connectInfos.Add(new ConnectInfo { ConnectID = id, ConnectName = "Phone", ConnectType = type });
+
+            ConnectMgr.DisConnectedAllVNC();
+
+            Assert.Equal(new[] { 2 }, ConnectMgr.connectInfos.Select(c => c.ConnectID));
+            Assert.True(ConnectMgr.IsContainWindowMirror());
+            ConnectMgr.connectInfos.Clear();
         }
     }
 }

@@ -71,7 +71,7 @@ namespace Zenvitor.ZalveTec.AppClasses
         public const string ScreenProjectionSet_fps = "fps"; //帧率
         public const string ScreenProjectionSet_PctoOtherSound = "PctoOtherSound"; //跨平台投射Mac声音
         public const string ScreenProjectionSet_decodMode = "decodMode";//解码方式
-        public const string ScreenProjectionSet_renderMode = "renderMode ";//渲染方式
+        public const string ScreenProjectionSet_renderMode = "renderMode";//渲染方式
         public const string ScreenProjectionSet_screenMode = "screenMode";//Aero UI
         public const string ScreenProjectionSet_changeDeviceName = "changeDeviceName";//Change Device Name
 
@@ -110,7 +110,7 @@ namespace Zenvitor.ZalveTec.AppClasses
         /// <summary>
         /// 购买Vip
         /// </summary>
-        public const string VipPurchase = " VipPurchase";
+        public const string VipPurchase = "VipPurchase";
         public const string VipPurchase_paySource = "paySource"; //Source of purchase
         public const string VipPurchase_paySuccessful = "paySuccessful"; //Purchase successful
         public const string VipPurchase_payTime = "payTime"; //Payment amount time
@@ -725,10 +725,8 @@ namespace Zenvitor.ZalveTec.AppClasses
 
         private static long GetTimeStamp()
         {
-            // The epoch is compared with local DateTime.Now, so the result is seconds since 1970
-            // offset by the local UTC offset, not a true Unix time.
             DateTime startTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            return Convert.ToInt64((DateTime.Now - startTime).TotalSeconds);
+            return Convert.ToInt64((DateTime.UtcNow - startTime).TotalSeconds);
         }
         #endregion
     }

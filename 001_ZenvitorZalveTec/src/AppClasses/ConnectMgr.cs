@@ -105,13 +105,11 @@ namespace Zenvitor.ZalveTec.AppClasses
         }
 
         /// <summary>
-        /// Removes only the first VNC sender entry, not every one. It does not switch to the UI
-        /// dispatcher.
+        /// Removes every VNC sender entry. It does not switch to the UI dispatcher.
         /// </summary>
         public static void DisConnectedAllVNC()
         {
-            ConnectInfo info = connectInfos.FirstOrDefault(o => o.ConnectType == ConnectType.SenderFormVNC);
-            if (info != null)
+            foreach (ConnectInfo info in connectInfos.Where(o => o.ConnectType == ConnectType.SenderFormVNC).ToList())
                 connectInfos.Remove(info);
         }
 

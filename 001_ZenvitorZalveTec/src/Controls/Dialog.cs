@@ -86,12 +86,13 @@ namespace Zenvitor.ZalveTec.Controls
 
         /// <summary>
         /// Can run twice for one dialog, once from a button and once from the finally in
-        /// ModalInvoke, so PopModal can be called twice per modal.
+        /// ModalInvoke; only the first call, while the frame still runs, pops the modal state.
         /// </summary>
         protected void PopupModal()
         {
-            if(frame != null)
-                frame.Continue = false;
+            if(frame == null || !frame.Continue)
+                return;
+            frame.Continue = false;
             ComponentDispatcher.PopModal();
         }
 

@@ -94,8 +94,9 @@ namespace Zenvitor.ZalveTec.Controls
             stepTip.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
             stepTip.OnNext += StepTip_OnNext;
             stepTip.OnClosed += StepTip_OnClosed;
-            // A static event, so a device connection ends the guide. It is unsubscribed only in
-            // StepTip_OnClosed.
+            // A static event, so a device connection ends the guide. Each step replaces the
+            // handler instead of adding another, and the guide's end removes it.
+            Zenvitor.ZalveTec.Utils.DelegateHelper.OnDeviceConnected -= StepTip_OnClosed;
             Zenvitor.ZalveTec.Utils.DelegateHelper.OnDeviceConnected += StepTip_OnClosed;
             this.canvas.Children.Add(stepTip);
             this.canvas.ClipToBounds = true;
@@ -163,6 +164,7 @@ namespace Zenvitor.ZalveTec.Controls
 
         public void EndStep()
         {
+            Zenvitor.ZalveTec.Utils.DelegateHelper.OnDeviceConnected -= StepTip_OnClosed;
             ButtonRight_Click(this, null);
         }
     }

@@ -179,10 +179,13 @@ namespace Zenvitor.ZalveTec.Controls
                 this.RaiseEvent(clearErrorArgs);
             }
 
+            // Spaces can still arrive by paste, since PreviewTextInput and PreviewKeyDown filter
+            // typing only, so the checks below use the text without them.
+            string code = this.pinCodeTb.Text.Replace(" ", "");
             //大于等于6位可以进行连接
-            if (this.pinCodeTb.Text.Length >= 6)
+            if (code.Length >= 6)
             {
-                if (AppSettings.PinCode == this.pinCodeTb.Text)
+                if (AppSettings.PinCode == code)
                 {
                     BorderColor = new SolidColorBrush(Color.FromRgb(255, 95, 86));
                     var selfCodeErrorArgs = new RoutedEventArgs(SelfCodeErrorEvent);
@@ -201,9 +204,7 @@ namespace Zenvitor.ZalveTec.Controls
                 this.Connectable = false;
             }
 
-            // Spaces can still arrive by paste, since PreviewTextInput and PreviewKeyDown filter
-            // typing only. They are stripped here, but Length above still counts them.
-            this.TextStr = this.pinCodeTb.Text.Replace(" ", "");
+            this.TextStr = code;
         }
 
         /// <summary>

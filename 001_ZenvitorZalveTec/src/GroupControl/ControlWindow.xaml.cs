@@ -124,6 +124,8 @@ namespace Zenvitor.ZalveTec.GroupControl
             _renderCtx = bound.RenderContext;
             _audioCtx = bound.AudioContext;
             device.Disconnected += OnDeviceDisconnected;
+            // A device attached after Disconnect is released again by the next Cleanup.
+            _cleanedUp = false;
 
             Title = GroupMirrorMgr.Instance.GetConnectedDisplayLabel(Serial, device.DeviceName);
             _renderPanel.TouchInputSuspended = false;

@@ -1714,9 +1714,11 @@ namespace Zenvitor.ZalveTec.GroupControl
             bool ok = await dev.ConnectAsync(_serverPath, serverPort, _serverVersion);
             if (!ok)
             {
-                // A failed connect removes the entry that was registered above. This means a
-                // failed attempt never counts toward the 20-projection limit.
-                _projections.Remove(serial);
+                // A failed connect removes the entry that was registered above, unless a newer
+                // attempt has replaced it under the same serial. This means a failed attempt never
+                // counts toward the 20-projection limit.
+                if (_projections.TryGetValue(serial, out var curEntry) && ReferenceEquals(curEntry, entry))
+                    _projections.Remove(serial);
                 log.Error($"[GroupController] connect failed, serial={serial}, err={dev.LastError}");
                 if (_view?.TxtStatus != null)
                     ShowTopStatus(string.Format(T("groupControlConnectFailedFormat"), statusDisplay));

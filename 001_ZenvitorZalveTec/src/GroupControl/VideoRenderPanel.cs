@@ -17,6 +17,7 @@ namespace Zenvitor.ZalveTec.GroupControl
 
         private bool _mouseDown;
         private uint _buttonsState;
+        private char _pendingHighSurrogate;
 
         private const int WM_CHAR = 0x0102;
         private const int WM_IME_REQUEST = 0x0288;
@@ -622,7 +623,15 @@ namespace Zenvitor.ZalveTec.GroupControl
                 // through to default handling.
                 if (ch >= 32 && ch != 127)
                 {
-                    TextCommitted?.Invoke(ch.ToString());
+                    // A character outside the basic plane comes as two WM_CHARs; the high half is
+                    // held until the low half arrives, and the pair is committed as one string.
+                    if (char.IsHighSurrogate(ch))
+                    {
+                        _pendingHighSurrogate = ch;
+                        return;
+                    }
+                    TextCommitted?.Invoke(char.IsLowSurrogate(ch) && _pendingHighSurrogate != '\0' ? new string(new[] { _pendingHighSurrogate, ch }) : ch.ToString());
+                    _pendingHighSurrogate = '\0';
                     return;
                 }
             }

@@ -51,10 +51,11 @@ namespace Zenvitor.ZalveTec.Helper
         /// </param>
         static void OnIsCenterChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // Runs on every change, including a change back to false, so the handler is never
-            // removed. Each change adds one more handler, so the offset is computed once per
-            // change made.
-            ToolTipService.AddToolTipOpeningHandler(d, OnDependencyObjectToolTipOpening);
+            // The handler is removed first, so a change back to false leaves none and repeated
+            // changes to true leave only one.
+            ToolTipService.RemoveToolTipOpeningHandler(d, OnDependencyObjectToolTipOpening);
+            if ((bool)e.NewValue)
+                ToolTipService.AddToolTipOpeningHandler(d, OnDependencyObjectToolTipOpening);
         }
 
         static void OnDependencyObjectToolTipOpening(object sender, ToolTipEventArgs e)

@@ -15,8 +15,8 @@ namespace Zenvitor.ZalveTec.Helper
     public static class UsbConnectHelper
     {
         /// <summary>
-        /// Guards StartCheck so only one Tick handler is ever attached; StopCheck does not reset
-        /// it, so a later StartCheck returns without restarting the stopped timer.
+        /// Guards StartCheck so only one Tick handler is attached at a time; StopCheck resets it,
+        /// so a later StartCheck starts a new timer.
         /// </summary>
         static bool IsCheckStarted = false;
         private static System.Windows.Threading.DispatcherTimer processCheckTimer = new System.Windows.Threading.DispatcherTimer();
@@ -27,9 +27,9 @@ namespace Zenvitor.ZalveTec.Helper
         {
             if (IsCheckStarted)
                 return;
-            // DispatcherTimer binds to the dispatcher of the calling thread; StartUsbConnect calls
-            // this from a pool task, so ticks depend on that thread's dispatcher running.
-            processCheckTimer = new System.Windows.Threading.DispatcherTimer();
+            // The timer is bound to the UI dispatcher, since StartUsbConnect calls this from a pool
+            // task whose thread runs no dispatcher.
+            processCheckTimer = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Background, System.Windows.Application.Current.Dispatcher);
             processCheckTimer.Interval = TimeSpan.FromSeconds(1);  // 设置检查间隔
             processCheckTimer.Tick += ProcessCheckTimer_Tick;        // 定时检查进程
             processCheckTimer.Start();
@@ -39,6 +39,7 @@ namespace Zenvitor.ZalveTec.Helper
         public static void StopCheck()
         {
             processCheckTimer?.Stop();
+            IsCheckStarted = false;
         }
 
         private static void ProcessCheckTimer_Tick(object sender, EventArgs e)
@@ -200,10 +201,10 @@ namespace Zenvitor.ZalveTec.Helper
                         spcr.StartInfo = processInfo;
                         spcr.Start();
                         // ReadToEnd blocks this task until scrcpy closes stdout, normally on exit.
-                        // Reading stdout fully before stderr can stall if scrcpy fills the stderr
-                        // pipe first.
+                        // stderr is read at the same time, so a full stderr pipe cannot stall it.
+                        Task<string> errorRead = spcr.StandardError.ReadToEndAsync();
                         string output = spcr.StandardOutput.ReadToEnd();
-                        string errorOutput = spcr.StandardError.ReadToEnd();
+                        string errorOutput = errorRead.Result;
 
                         // 输出日志（可选）
                         if (!string.IsNullOrEmpty(output))

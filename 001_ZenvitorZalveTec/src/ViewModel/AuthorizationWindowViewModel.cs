@@ -43,6 +43,10 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// </summary>
         private string describeStr;
         /// <summary>
+        /// 描述字符串的语言键
+        /// </summary>
+        private string describeKey;
+        /// <summary>
         /// 拒绝提示属性
         /// </summary>
         private string refuseStr;
@@ -113,6 +117,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             WindowLogo = ImageResFileHelper.GetMulianSvgImage("logo");
             ConnectImage = ImageResFileHelper.GetMulianSvgImage("author");
 
+            describeKey = key;
             DescribeStr = LangEx.Get(key);
             ConnectDeviceName = name;
             RefuseStr = LangEx.Get("Refuse") + $"({ 15 - timerCount}s)";
@@ -132,6 +137,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             base.ChangeLang();
 
             AccessStr = LangEx.Get("Allow");
+            DescribeStr = LangEx.Get(describeKey);
             WindowTitle = App.Name;
         }
         #endregion

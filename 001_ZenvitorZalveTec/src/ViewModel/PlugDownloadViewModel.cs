@@ -278,8 +278,10 @@ namespace Zenvitor.ZalveTec.ViewModel
         {
             if (e.Error != null)
             {
+                log.Error(e.Error);
                 p.CurrentPrecent = 0d;
                 p.Plug_Downloading = false;
+                WindowResult = false;
                 return;
             }
 
@@ -338,6 +340,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             {
                 log.Info("The file do not exists");
             }
+            Proc.Dispose();
 
             p.Plug_Installed = File.Exists(Path.Combine(AppSettings.PlugInDir, p.Plug_dirName, p.Plug_execName));
            

@@ -38,6 +38,7 @@ namespace Zenvitor.ZalveTec.Views
             // content-sized branch to apply.
             InitOverlayBounds(win);
 
+            Closed += (s, e) => DelegateHelper.OnDeviceConnected -= StepTip_OnClosed;
             Loaded += (s, e) =>
             {
                 // A null or empty list shows no step.
@@ -147,7 +148,9 @@ namespace Zenvitor.ZalveTec.Views
             stepTip.OnNext += StepTip_OnNext;
             stepTip.OnClosed += StepTip_OnClosed;
 
-            // A device connection closes the whole tour.
+            // A device connection closes the whole tour. Each step replaces the handler instead
+            // of adding another, and Closed removes it.
+            DelegateHelper.OnDeviceConnected -= StepTip_OnClosed;
             DelegateHelper.OnDeviceConnected += StepTip_OnClosed;
             canvas.Children.Add(stepTip);
             canvas.ClipToBounds = true;
