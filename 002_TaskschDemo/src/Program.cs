@@ -1,7 +1,6 @@
 using Microsoft.Win32.TaskScheduler;
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 
 namespace TaskschDemo
 {
@@ -96,13 +95,13 @@ namespace TaskschDemo
                             // account.
                             taskDefinition.Principal.GroupId = "S-1-5-32-545";
                             // A zero limit lets the app run with no time limit.
-                            taskDefinition.Settings.ExecutionTimeLimit = System.TimeSpan.Zero;
+                            taskDefinition.Settings.ExecutionTimeLimit = TimeSpan.Zero;
 
                             // 设置任务操作
                             taskDefinition.Actions.Add(new ExecAction(exePath, null, null));
 
                             // 注册任务
-                            service.RootFolder.RegisterTaskDefinition("LetsViewTask", taskDefinition);
+                            service.RootFolder.RegisterTaskDefinition(taskName, taskDefinition);
                         }
                     }
                 }
