@@ -6,52 +6,6 @@ using Zenvitor.ZalveTec.ViewModel;
 namespace Zenvitor.ZalveTec.Views
 {
     /// <summary>
-    /// UsbPage.xaml 的交互逻辑
-    /// </summary>
-    public partial class UsbPage : Page
-    {
-        public static UsbPage GetInstance()
-        {
-            return SingletonBase<UsbPage>.GetInstance();
-        }
-
-        public UsbPage()
-        {
-            InitializeComponent();
-            this.DataContext = new UsbPageViewModel();
-        }
-    }
-
-    public partial class RemotePage : Page
-    {
-        public static RemotePage GetInstance()
-        {
-            return SingletonBase<RemotePage>.GetInstance();
-        }
-
-        public RemotePage()
-        {
-            InitializeComponent();
-            this.DataContext = new RemotePageViewModel();
-        }
-    }
-
-    public partial class DrawingPage : Page
-    {
-        public static DrawingPage GetInstance()
-        {
-            return SingletonBase<DrawingPage>.GetInstance();
-        }
-
-        public DrawingPage()
-        {
-            InitializeComponent();
-            this.DataContext = new DrawingPageViewModel();
-        }
-
-    }
-
-    /// <summary>
     /// GuidePage.xaml 的交互逻辑
     /// </summary>
     public partial class GuidePage : Page
