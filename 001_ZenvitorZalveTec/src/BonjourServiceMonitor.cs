@@ -28,12 +28,12 @@ namespace Zenvitor.ZalveTec
         /// </summary>
         public static bool BonjourServiceRunning
         {
-            get { return bjonjourServiceRunning; }
+            get { return bonjourServiceRunning; }
             private set
             {
-                if (bjonjourServiceRunning != value)
+                if (bonjourServiceRunning != value)
                 {
-                    bjonjourServiceRunning = value;
+                    bonjourServiceRunning = value;
                     // Fires only when the value changes; the event starts with an empty handler,
                     // so it is never null.
                     BonjourServiceRunningChanged.Invoke(null, EventArgs.Empty);
@@ -49,7 +49,7 @@ namespace Zenvitor.ZalveTec
         /// </summary>
         private static event EventHandler BonjourServiceRunningChanged = (b, d) => { };
 
-        private static bool bjonjourServiceRunning = false;
+        private static bool bonjourServiceRunning = false;
 
         /// <summary>
         /// 增加监听Bonjour服务是否在运行状态的标志事件。

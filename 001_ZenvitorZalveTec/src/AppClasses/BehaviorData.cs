@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using ZalveTec;
 
 namespace Zenvitor.ZalveTec.AppClasses
@@ -422,7 +421,7 @@ namespace Zenvitor.ZalveTec.AppClasses
             string formatStr = string.Format("\"{0}\":1", key);
             // Written as a bare JSON number, so UserId must format as a number; "0" stands for a
             // user who is not logged in.
-            string appleId = string.Format("\"dormemexId\":{0}", Account.IsLogged ? Account.UserId : "0");
+            string userId = string.Format("\"dormemexId\":{0}", Account.IsLogged ? Account.UserId : "0");
             string appType = string.Format("\"channel\":\"{0}\"", AppSettings.AppType);
             string appVersion = string.Format("\"version\":\"{0}\"", App.ShortVersion);
             string language = string.Format("\"language\":\"{0}\"", AppSettings.Language);
@@ -430,7 +429,7 @@ namespace Zenvitor.ZalveTec.AppClasses
             string userType = string.Format("\"userType\":\"{0}\"", Account.UserType);
             string osgid = string.Format("\"UserUUID\":\"{0}\"", CommUtilities.Utils.GetOSGUID());
             string timestamp = string.Format("\"timestamp\":{0}", GetTimeStamp());
-            string finalString = String.Format("{{\"items\":[{{{0},{1},{2},{3},{4},{5},{6},{7},{8},{9}}}]}}", formatStr, appleId, appType, appVersion, language, osVersion, userType, osgid, timestamp, eventStr);
+            string finalString = String.Format("{{\"items\":[{{{0},{1},{2},{3},{4},{5},{6},{7},{8},{9}}}]}}", formatStr, userId, appType, appVersion, language, osVersion, userType, osgid, timestamp, eventStr);
             SubmitData(finalString);
         }
 
@@ -450,7 +449,7 @@ namespace Zenvitor.ZalveTec.AppClasses
             }
             string eventStr = str.TrimEnd(',');
             string formatStr = string.Format("\"{0}\":1", key);
-            string appleId = string.Format("\"dormemexId\":{0}", Account.IsLogged ? Account.UserId : "0");
+            string userId = string.Format("\"dormemexId\":{0}", Account.IsLogged ? Account.UserId : "0");
             string appType = string.Format("\"channel\":\"{0}\"", AppSettings.AppType);
             string appVersion = string.Format("\"version\":\"{0}\"", App.ShortVersion);
             string language = string.Format("\"language\":\"{0}\"", AppSettings.Language);
@@ -458,7 +457,7 @@ namespace Zenvitor.ZalveTec.AppClasses
             string userType = string.Format("\"userType\":\"{0}\"", Account.UserType);
             string osgid = string.Format("\"UserUUID\":\"{0}\"", CommUtilities.Utils.GetOSGUID());
             string timestamp = string.Format("\"timestamp\":{0}", GetTimeStamp());
-            string finalString = String.Format("{{\"items\":[{{{0},{1},{2},{3},{4},{5},{6},{7},{8},{9}}}]}}", formatStr, appleId, appType, appVersion, language, osVersion, userType, osgid, timestamp, eventStr);
+            string finalString = String.Format("{{\"items\":[{{{0},{1},{2},{3},{4},{5},{6},{7},{8},{9}}}]}}", formatStr, userId, appType, appVersion, language, osVersion, userType, osgid, timestamp, eventStr);
             SubmitData(finalString);
         }
 
@@ -648,7 +647,7 @@ namespace Zenvitor.ZalveTec.AppClasses
             try
             {
                 string formatStr = string.Format("\"{0}\":{1}", key, value);
-                string appleId = string.Format("\"dormemexId\":{0}", Account.IsLogged ? Account.UserId : "0");
+                string userId = string.Format("\"dormemexId\":{0}", Account.IsLogged ? Account.UserId : "0");
                 string appType = string.Format("\"channel\":\"{0}\"", AppSettings.AppType);
                 string appVersion = string.Format("\"version\":\"{0}\"", App.ShortVersion);
                 string language = string.Format("\"language\":\"{0}\"", AppSettings.Language);
@@ -656,7 +655,7 @@ namespace Zenvitor.ZalveTec.AppClasses
                 string userType = string.Format("\"userType\":\"{0}\"", Account.UserType);
                 string osgid = string.Format("\"UserUUID\":\"{0}\"", CommUtilities.Utils.GetOSGUID());
                 string timestamp = string.Format("\"timestamp\":{0}", GetTimeStamp());
-                return String.Format("{{\"items\":[{{{0},{1},{2},{3},{4},{5},{6},{7},{8}}}]}}", formatStr, appleId, appType, appVersion, language, osVersion, userType, osgid, timestamp);
+                return String.Format("{{\"items\":[{{{0},{1},{2},{3},{4},{5},{6},{7},{8}}}]}}", formatStr, userId, appType, appVersion, language, osVersion, userType, osgid, timestamp);
             }
             catch { }
             return "";
@@ -709,7 +708,7 @@ namespace Zenvitor.ZalveTec.AppClasses
             try
             {
                 string formatStr = string.Format("\"{0}\":\"{1}\"", key, value);
-                string appleId = string.Format("\"dormemexId\":{0}", Account.IsLogged ? Account.UserId : "0");
+                string userId = string.Format("\"dormemexId\":{0}", Account.IsLogged ? Account.UserId : "0");
                 string appType = string.Format("\"channel\":\"{0}\"", AppSettings.AppType);
                 string appVersion = string.Format("\"version\":\"{0}\"", App.ShortVersion);
                 string language = string.Format("\"language\":\"{0}\"", AppSettings.Language);
@@ -717,7 +716,7 @@ namespace Zenvitor.ZalveTec.AppClasses
                 string userType = string.Format("\"userType\":\"{0}\"", Account.UserType);
                 string osgid = string.Format("\"UserUUID\":\"{0}\"", CommUtilities.Utils.GetOSGUID());
                 string timestamp = string.Format("\"timestamp\":{0}", GetTimeStamp());
-                return String.Format("{{\"items\":[{{{0},{1},{2},{3},{4},{5},{6},{7},{8}}}]}}", formatStr, appleId, appType, appVersion, language, osVersion, userType, osgid, timestamp);
+                return String.Format("{{\"items\":[{{{0},{1},{2},{3},{4},{5},{6},{7},{8}}}]}}", formatStr, userId, appType, appVersion, language, osVersion, userType, osgid, timestamp);
             }
             catch { }
             return "";

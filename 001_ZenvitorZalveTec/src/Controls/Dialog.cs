@@ -1,6 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
-using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -22,7 +20,7 @@ namespace Zenvitor.ZalveTec.Controls
         /// Setting the attached DialogParent to true on a Panel makes it the overlay host. Setting
         /// it on a non-Panel, or setting false, does nothing. The last panel to set it wins.
         /// </summary>
-        public static readonly DependencyProperty GrowlParentProperty = DependencyProperty.RegisterAttached("DialogParent", typeof(bool), typeof(Dialog), new PropertyMetadata(false, (o, args) =>
+        public static readonly DependencyProperty DialogParentProperty = DependencyProperty.RegisterAttached("DialogParent", typeof(bool), typeof(Dialog), new PropertyMetadata(false, (o, args) =>
         {
             if((bool)args.NewValue)
             {
@@ -41,12 +39,12 @@ namespace Zenvitor.ZalveTec.Controls
 
         public static void SetDialogParent(DependencyObject element, bool value)
         {
-            element.SetValue(GrowlParentProperty, Convert.ToBoolean(value));
+            element.SetValue(DialogParentProperty, value);
         }
 
         public static bool GetDialogParent(DependencyObject element)
         {
-            return (bool)element.GetValue(GrowlParentProperty);
+            return (bool)element.GetValue(DialogParentProperty);
         }
 
         public static void SetDialogPanel(Panel panel)

@@ -3,7 +3,6 @@ using System.Windows.Data;
 using System.Windows;
 using System.Globalization;
 using Zenvitor.ZalveTec.Localization;
-using Zenvitor.ZalveTec;
 
 namespace Zenvitor.ZalveTec.Converter
 {
@@ -195,17 +194,14 @@ namespace Zenvitor.ZalveTec.Converter
                     }
                     return Application.Current.Resources["header2"];
 
-                // Cases 0 and 1 are literal numbers, while the rest use ClientType members; if
-                // those members take the values 0 or 1, the compiler rejects the duplicate case
-                // labels.
                 case "ImageConverter":
                     switch (status)
                     {
-                        case 0:
+                        case (int)ClientType.WINDOWS:
                             {
                                 return ImageResFileHelper.GetMulianSvgImage("winIcon");
                             }
-                        case 1:
+                        case (int)ClientType.MAC:
                             {
                                 return ImageResFileHelper.GetMulianSvgImage("macIcon");
                             }
