@@ -39,7 +39,7 @@ namespace Zenvitor.ZalveTec
 							retVal = new StringBuilder(size);
 							// The default is passed through, so a missing key yields the caller's
 							// default rather than an empty string.
-							result = Convert.ToInt32(GetPrivateProfileString(Section, Key, Value, retVal, Convert.ToInt32(retVal.Capacity), FileName));
+							result = GetPrivateProfileString(Section, Key, Value, retVal, retVal.Capacity, FileName);
 						}
 						while (result >= retVal.Capacity - 1);
 						return retVal.ToString();
@@ -64,7 +64,7 @@ namespace Zenvitor.ZalveTec
 			{
 				try
 				{
-					return Convert.ToInt64(WritePrivateProfileString(Section, Key, Value, FileName));
+					return WritePrivateProfileString(Section, Key, Value, FileName);
 				}
 				catch
 				{

@@ -1,6 +1,5 @@
 using ZalveTec;
 using Zenvitor.ZalveTec.AppClasses;
-using Zenvitor.ZalveTec.ViewModel;
 using Zenvitor.ZalveTec.Views;
 using System;
 using System.Windows;

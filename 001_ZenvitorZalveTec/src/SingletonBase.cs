@@ -8,12 +8,12 @@ namespace Zenvitor.ZalveTec
     /// </summary>
     public class SingletonBase<T> where T : new()
     {
-        static T insatance;
+        static T instance;
         public static T GetInstance()
         {
-            if (insatance == null)
-                insatance = Activator.CreateInstance<T>();
-            return insatance;
+            if (instance == null)
+                instance = Activator.CreateInstance<T>();
+            return instance;
         }
     }
 }

@@ -295,8 +295,7 @@ namespace Zenvitor.ZalveTec.GroupControl
         {
             // 仅折叠 StatsGrid
             _sidebarCollapsed = !_sidebarCollapsed;
-            var visibility = _sidebarCollapsed ? Visibility.Collapsed : Visibility.Visible;
-            StatsGrid.Visibility = visibility;
+            StatsGrid.Visibility = _sidebarCollapsed ? Visibility.Collapsed : Visibility.Visible;
         }
 
         private void SyncToggleIcon()
@@ -365,19 +364,19 @@ namespace Zenvitor.ZalveTec.GroupControl
         private void BtnToolbarHome_Click(object sender, RoutedEventArgs e)
         {
             // Android KEYCODE_HOME = 3
-            GroupMirrorMgr.Instance.SendKeyToAll(3);
+            GroupMirrorMgr.Instance.SendKeyToAll(AndroidKeyCode.Home);
         }
 
         private void BtnToolbarBack_Click(object sender, RoutedEventArgs e)
         {
             // Android KEYCODE_BACK = 4
-            GroupMirrorMgr.Instance.SendKeyToAll(4);
+            GroupMirrorMgr.Instance.SendKeyToAll(AndroidKeyCode.Back);
         }
 
         private void BtnToolbarRecent_Click(object sender, RoutedEventArgs e)
         {
             // Android KEYCODE_APP_SWITCH = 187
-            GroupMirrorMgr.Instance.SendKeyToAll(187);
+            GroupMirrorMgr.Instance.SendKeyToAll(AndroidKeyCode.AppSwitch);
         }
 
         // ---------- 组控画质 / 音频持久化（AppSettings.GroupControl*）----------

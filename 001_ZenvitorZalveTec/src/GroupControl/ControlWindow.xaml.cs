@@ -2,7 +2,6 @@ namespace Zenvitor.ZalveTec.GroupControl
 {
     using System;
     using System.Windows;
-    using System.Windows.Media;
     using Native = Zenvitor.ZalveTec.GroupControl.RenderNative;
 
     /// <summary>

@@ -1,7 +1,6 @@
 using Zenvitor.ZalveTec.AppClasses;
 using Zenvitor.ZalveTec.Controls;
 using Zenvitor.ZalveTec.Localization;
-using Zenvitor.ZalveTec.Utils;
 using Zenvitor.ZalveTec.Views;
 using log4net;
 using System;
@@ -757,8 +756,8 @@ namespace Zenvitor.ZalveTec.GroupControl
 
                 // TcpipReady is only ever raised here, never lowered. It is lowered in the prune
                 // step.
-                bool wifiCpResult = HasOnlineWifiCounterpart(d);
-                if (!d.TcpipReady && wifiCpResult)
+                bool hasWifiCounterpart = HasOnlineWifiCounterpart(d);
+                if (!d.TcpipReady && hasWifiCounterpart)
                 {
                     d.TcpipReady = true;
                     changed = true;
@@ -1319,13 +1318,13 @@ namespace Zenvitor.ZalveTec.GroupControl
 
             // 复用 GetVisibleDevices() 的过滤统计同名记录数——数量 >= 2 即为撞名，需要后缀区分。
             // 这里不能触发 RefreshListUI()：RefreshListUI 会调用本方法，会形成无限递归。
-            var sameBaseVisibleCount = GetVisibleDevices()
+            var sameBaseVisibleDevices = GetVisibleDevices()
                 .Where(x => string.Equals(BuildBaseDeviceLabel(x), baseLabel, StringComparison.OrdinalIgnoreCase))
                 .ToList();
 
             // A suffix is added only when two or more visible rows share the base label. A lone
             // device keeps its plain name even if it holds a suffix number from earlier.
-            if (sameBaseVisibleCount.Count <= 1)
+            if (sameBaseVisibleDevices.Count <= 1)
             {
                 return baseLabel;
             }
@@ -1549,17 +1548,17 @@ namespace Zenvitor.ZalveTec.GroupControl
             {
                 // An entry whose device is no longer connected is a leftover. It is torn down
                 // fully, so that the new attempt does not run into the old handlers or surface.
-                var ex = _projections[serial];
-                if (ex.Device != null && ex.Device.IsConnected)
+                var existing = _projections[serial];
+                if (existing.Device != null && existing.Device.IsConnected)
                 {
-                    if (HasDisplaySurface(ex)) ex.Activate();
+                    if (HasDisplaySurface(existing)) existing.Activate();
                     return;
                 }
 
                 // 清掉僵尸条目
-                ex.UnwireClosed();
-                if (ex.Embedded != null) _view?.RemoveEmbedded(ex.Embedded);
-                ex.DisposeProjection();
+                existing.UnwireClosed();
+                if (existing.Embedded != null) _view?.RemoveEmbedded(existing.Embedded);
+                existing.DisposeProjection();
                 _projections.Remove(serial);
             }
 
@@ -2085,9 +2084,9 @@ namespace Zenvitor.ZalveTec.GroupControl
             if (!_groupControlEnabled)
                 return null;
             if (string.IsNullOrEmpty(_hostSerial)) return null;
-            if (!_projections.TryGetValue(_hostSerial, out var e)) return null;
-            if (!HasDisplaySurface(e) || e.Device == null || !e.Device.IsConnected) return null;
-            return e.Device;
+            if (!_projections.TryGetValue(_hostSerial, out var entry)) return null;
+            if (!HasDisplaySurface(entry) || entry.Device == null || !entry.Device.IsConnected) return null;
+            return entry.Device;
         }
 
         private List<ControlDevice> GetSlaveDevices()

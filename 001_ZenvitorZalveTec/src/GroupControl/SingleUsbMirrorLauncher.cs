@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Zenvitor.ZalveTec.Localization;
-using Zenvitor.ZalveTec.Utils;
 
 namespace Zenvitor.ZalveTec.GroupControl
 {

@@ -192,10 +192,10 @@ namespace Zenvitor.ZalveTec.GroupControl
             GetFixedImeClientPositions(out var compositionClient, out var candidateClient);
             var screenComposition = PointToScreen(compositionClient);
 
-            var imeMode = m.WParam.ToInt32();
+            var imeRequest = m.WParam.ToInt32();
             try
             {
-                if (imeMode == IMR_COMPOSITIONWINDOW)
+                if (imeRequest == IMR_COMPOSITIONWINDOW)
                 {
                     var form = new COMPOSITIONFORM
                     {
@@ -210,7 +210,7 @@ namespace Zenvitor.ZalveTec.GroupControl
                     return true;
                 }
 
-                if (imeMode == IMR_CANDIDATEWINDOW)
+                if (imeRequest == IMR_CANDIDATEWINDOW)
                 {
                     // The existing structure is read first so the IME's candidate index is kept;
                     // only the style and position are overwritten.
@@ -223,7 +223,7 @@ namespace Zenvitor.ZalveTec.GroupControl
                     return true;
                 }
 
-                if (imeMode == IMR_QUERYCHARPOSITION)
+                if (imeRequest == IMR_QUERYCHARPOSITION)
                 {
                     // For IMR_QUERYCHARPOSITION the point and document rect are in screen
                     // coordinates, unlike the client coordinates used for the other two requests.

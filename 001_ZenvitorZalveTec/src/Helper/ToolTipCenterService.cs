@@ -74,7 +74,7 @@ namespace Zenvitor.ZalveTec.Helper
 
                     // Centres the tooltip on the control: a 100-wide control with a 40-wide
                     // tooltip gives an offset of 30; a wider tooltip gives a negative offset.
-                    toolTip.HorizontalOffset = (placementTarget.ActualWidth - toolTip.DesiredSize.Width) / 2; ;
+                    toolTip.HorizontalOffset = (placementTarget.ActualWidth - toolTip.DesiredSize.Width) / 2;
                 }
             }
 

@@ -68,23 +68,23 @@ namespace Zenvitor.ZalveTec.Helper
 
         public static bool IsConnectedUsb()
         {
-            bool flag = false;
+            bool isConnected = false;
             try
             {
 
                 log.Info($"check usb about!");
                 // Matches the name against every process, so any scrcpy counts as connected, not
                 // only the bundled one.
-                flag = Process.GetProcesses().Any((Process o) => o.ProcessName == "scrcpy");
+                isConnected = Process.GetProcesses().Any((Process o) => o.ProcessName == "scrcpy");
 
             }
-            catch (Exception exx)
+            catch (Exception ex)
             {
                 // Any failure while listing processes is reported as not connected.
-                flag = false;
-                log.ErrorFormat("check usb error : {0}", exx.Message);
+                isConnected = false;
+                log.ErrorFormat("check usb error : {0}", ex.Message);
             }
-            return flag;
+            return isConnected;
         }
 
         public static void DisConnectUsb()
@@ -107,11 +107,11 @@ namespace Zenvitor.ZalveTec.Helper
                 }
                 // Placeholder that IsAdbSelf replaces when it finds the bundled adb; it is never
                 // started.
-                Process process2 = new Process();
-                if (IsAdbSelf(ref process2))
+                Process adbProcess = new Process();
+                if (IsAdbSelf(ref adbProcess))
                 {
 
-                    process2.Kill();
+                    adbProcess.Kill();
 
                 }
             }
@@ -196,14 +196,14 @@ namespace Zenvitor.ZalveTec.Helper
                         processInfo.Arguments = "--tcpip";
                     else
                         processInfo.Arguments = "-d";
-                    using (Process spcr = new Process())
+                    using (Process scrcpyProcess = new Process())
                     {
-                        spcr.StartInfo = processInfo;
-                        spcr.Start();
+                        scrcpyProcess.StartInfo = processInfo;
+                        scrcpyProcess.Start();
                         // ReadToEnd blocks this task until scrcpy closes stdout, normally on exit.
                         // stderr is read at the same time, so a full stderr pipe cannot stall it.
-                        Task<string> errorRead = spcr.StandardError.ReadToEndAsync();
-                        string output = spcr.StandardOutput.ReadToEnd();
+                        Task<string> errorRead = scrcpyProcess.StandardError.ReadToEndAsync();
+                        string output = scrcpyProcess.StandardOutput.ReadToEnd();
                         string errorOutput = errorRead.Result;
 
                         // 输出日志（可选）
@@ -220,9 +220,9 @@ namespace Zenvitor.ZalveTec.Helper
 
 
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    log.ErrorFormat("try start usb error : {0}", ex2.Message);
+                    log.ErrorFormat("try start usb error : {0}", ex.Message);
                 }
             });
         }
