@@ -23,14 +23,14 @@ namespace Zenvitor.ZalveTec
         /// </summary>
         public static ObservableCollection<PlugInfo> plugInfos = new ObservableCollection<PlugInfo>();
 
-        private static List<ModuleChooseInfo> list = new List<ModuleChooseInfo>();
+        private static List<ModuleChooseInfo> moduleChooseInfos = new List<ModuleChooseInfo>();
 
         private static log4net.ILog log = log4net.LogManager.GetLogger(typeof(PlugInfoHelper));
 
         /// <summary>
         /// Maps add-on id to the process id last started for it.
         /// </summary>
-        private static Dictionary<int, int> map = new Dictionary<int, int>();
+        private static Dictionary<int, int> plugProcessIds = new Dictionary<int, int>();
 
         private const string passportFileName = "passport.userinfo";
 
@@ -44,8 +44,8 @@ namespace Zenvitor.ZalveTec
             {
                 Task.Factory.StartNew(new Func<Task>(async () =>
                         {
-                            PlugInJsonInfo str = JsonConvert.DeserializeObject<PlugInJsonInfo>(InitPlugInfoFormWeb());
-                            foreach (PlugInfo plugInfo in str.Products)
+                            PlugInJsonInfo plugInJsonInfo = JsonConvert.DeserializeObject<PlugInJsonInfo>(InitPlugInfoFormWeb());
+                            foreach (PlugInfo plugInfo in plugInJsonInfo.Products)
                             {
                                 LocalizeLayout(plugInfo);
                                 // Installed state and version both come from the expected
@@ -130,7 +130,7 @@ namespace Zenvitor.ZalveTec
 
         public static ModuleChooseInfo GetModuleChooseInfoById(FrameType type)
         {
-            return list.FirstOrDefault(o => o.FrameTypeTag == type);
+            return moduleChooseInfos.FirstOrDefault(o => o.FrameTypeTag == type);
         }
 
         /// <summary>
@@ -191,11 +191,11 @@ namespace Zenvitor.ZalveTec
                     }
                     // GetProcessById throws when no process has that id, and that is what allows a
                     // restart; a reused id counts as still running.
-                    if (map.ContainsKey(pluginfo.Plug_id))
+                    if (plugProcessIds.ContainsKey(pluginfo.Plug_id))
                     {
                         try
                         {
-                            System.Diagnostics.Process.GetProcessById(map[pluginfo.Plug_id]);
+                            System.Diagnostics.Process.GetProcessById(plugProcessIds[pluginfo.Plug_id]);
                             start = false;
                         }
                         catch (Exception)
@@ -230,13 +230,13 @@ namespace Zenvitor.ZalveTec
                             }
                             // Records the new process id so that a later click does not start a
                             // second copy.
-                            if (!map.ContainsKey(pluginfo.Plug_id))
+                            if (!plugProcessIds.ContainsKey(pluginfo.Plug_id))
                             {
-                                map.Add(pluginfo.Plug_id, p.Id);
+                                plugProcessIds.Add(pluginfo.Plug_id, p.Id);
                             }
                             else
                             {
-                                map[pluginfo.Plug_id] = p.Id;
+                                plugProcessIds[pluginfo.Plug_id] = p.Id;
                             }
                             p.Dispose();
                         }
@@ -253,16 +253,16 @@ namespace Zenvitor.ZalveTec
         {
             try
             {
-                if (map.Count > 0)
+                if (plugProcessIds.Count > 0)
                 {
-                    List<int> list = map.Values.ToList();
-                    if (list.Count > 0)
+                    List<int> processIds = plugProcessIds.Values.ToList();
+                    if (processIds.Count > 0)
                     {
-                        foreach (int num in list)
+                        foreach (int processId in processIds)
                         {
                             try
                             {
-                                System.Diagnostics.Process processById = System.Diagnostics.Process.GetProcessById(num);
+                                System.Diagnostics.Process processById = System.Diagnostics.Process.GetProcessById(processId);
                                 processById.Kill();
                             }
                             catch
@@ -282,8 +282,8 @@ namespace Zenvitor.ZalveTec
         /// </summary>
         public static List<ModuleChooseInfo> InitInfo()
         {
-            list = new List<ModuleChooseInfo>();
-            list.Add(new ModuleChooseInfo
+            moduleChooseInfos = new List<ModuleChooseInfo>();
+            moduleChooseInfos.Add(new ModuleChooseInfo
             {
                 ModuleBackground = ImageResFileHelper.GetPngImage("localMirrorBackground", true),
                 ModuleImage = ImageResFileHelper.GetMulianSvgImage("localMirror"),
@@ -296,7 +296,7 @@ namespace Zenvitor.ZalveTec
 
             if (!Account.IsChineseRegion)
             {
-                list.Add(new ModuleChooseInfo
+                moduleChooseInfos.Add(new ModuleChooseInfo
                 {
                     ModuleBackground = ImageResFileHelper.GetPngImage("remoteCastBackground", true),
                     ModuleImage = ImageResFileHelper.GetMulianSvgImage("remoteCast"),
@@ -306,7 +306,7 @@ namespace Zenvitor.ZalveTec
                     PlugInfoDetail = GetPlugInfoById(476)
                 });
             }
-            list.Add(new ModuleChooseInfo
+            moduleChooseInfos.Add(new ModuleChooseInfo
             {
                 ModuleBackground = ImageResFileHelper.GetPngImage("drawingBackground", true),
                 ModuleImage = ImageResFileHelper.GetMulianSvgImage("drawing"),
@@ -316,7 +316,7 @@ namespace Zenvitor.ZalveTec
                 PlugInfoDetail = GetPlugInfoById(422)
             });
 
-            list.Add(new ModuleChooseInfo
+            moduleChooseInfos.Add(new ModuleChooseInfo
             {
                 ModuleBackground = ImageResFileHelper.GetPngImage("drawingBackground", true),
                 ModuleImage = ImageResFileHelper.GetMulianSvgImage("UsbControl"),
@@ -328,7 +328,7 @@ namespace Zenvitor.ZalveTec
                 LimitFreeEnable = true
             });
 
-            return list;
+            return moduleChooseInfos;
         }
 
         /// <summary>

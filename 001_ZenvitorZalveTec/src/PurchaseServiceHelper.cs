@@ -69,29 +69,29 @@ namespace Zenvitor.ZalveTec
                 }
                 if (products != null && products.commercial != null && products.commercial.Count >= 1)
                 {
-                    foreach (PurchaseInfo info2 in products.commercial)
+                    foreach (PurchaseInfo info in products.commercial)
                     {
-                        PurchaseLocalInfo purchaseLocalInfo2 = new PurchaseLocalInfo()
+                        PurchaseLocalInfo purchaseLocalInfo = new PurchaseLocalInfo()
                         {
-                            CurrencyPrefix = info2.currency_unit_befor,
-                            AvgPrice = info2.avg_price,
-                            CurrencySuffix = info2.currency_unit_after,
-                            PriceDetail = info2.price_detail
+                            CurrencyPrefix = info.currency_unit_befor,
+                            AvgPrice = info.avg_price,
+                            CurrencySuffix = info.currency_unit_after,
+                            PriceDetail = info.price_detail
                         };
 
-                        if ("monthly".Equals(info2.period_type))
+                        if ("monthly".Equals(info.period_type))
                         {
                             if (!purchaseInfos.ContainsKey(2))
-                                purchaseInfos.Add(2, purchaseLocalInfo2);
+                                purchaseInfos.Add(2, purchaseLocalInfo);
                             else
-                                purchaseInfos[2] = purchaseLocalInfo2;
+                                purchaseInfos[2] = purchaseLocalInfo;
                         }
-                        if ("yearly".Equals(info2.period_type))
+                        if ("yearly".Equals(info.period_type))
                         {
                             if (!purchaseInfos.ContainsKey(4))
-                                purchaseInfos.Add(4, purchaseLocalInfo2);
+                                purchaseInfos.Add(4, purchaseLocalInfo);
                             else
-                                purchaseInfos[4] = purchaseLocalInfo2;
+                                purchaseInfos[4] = purchaseLocalInfo;
                         }
                     }
                 }

@@ -68,8 +68,7 @@ namespace Zenvitor.ZalveTec
         /// </summary>
         public static List<string> GetAudioInputList()
         {
-            List<string> audioInputLists = new List<string>();
-            return audioInputLists = new List<string>(){
+            return new List<string>(){
                 LangEx.Get("SoundNone"),
                 LangEx.Get("SoundSystem"),
                 LangEx.Get("SoundMicrophone"),
@@ -79,9 +78,7 @@ namespace Zenvitor.ZalveTec
 
         public static List<string> GetCursorVbList()
         {
-            List<string> cursorVibriLists = new List<string>();
-
-            return cursorVibriLists = new List<string>()
+            return new List<string>()
             {
                 LangEx.Get("mobileShowPCHide"),
                 LangEx.Get("allHide"),
@@ -92,7 +89,7 @@ namespace Zenvitor.ZalveTec
         /// <summary>
         /// 获取该index对应的string
         /// </summary>
-        public static string GetStringFormListByIndex(int index, List<string> list)
+        public static string GetStringFromListByIndex(int index, List<string> list)
         {
             // index is 1-based; 0, negatives or values past the end fall back to the first item.
             // For example, index 2 on a three-item list returns list[1].
@@ -110,9 +107,9 @@ namespace Zenvitor.ZalveTec
             return index;
         }
 
-        public static string GetBehavior(bool flag)
+        public static string GetBehavior(bool enabled)
         {
-            if (flag == false)
+            if (enabled == false)
                 return "0";
             else
                 return "1";

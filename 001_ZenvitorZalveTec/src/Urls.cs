@@ -1,6 +1,4 @@
 using ZalveTec;
-using System;
-using System.Windows;
 
 namespace Zenvitor.ZalveTec
 {
@@ -86,12 +84,12 @@ namespace Zenvitor.ZalveTec
         {
             get
             {
-                string text = App.ProductInfo.StoreUrl;
+                string storeUrl = App.ProductInfo.StoreUrl;
                 if (string.IsNullOrEmpty(AppSettings.AppType))
                 {
-                    return string.Format("{0}?v={1}", text, App.ShortVersion);
+                    return string.Format("{0}?v={1}", storeUrl, App.ShortVersion);
                 }
-                return string.Format("{0}?{1}&v={2}", text, AppSettings.AppType, App.ShortVersion);
+                return string.Format("{0}?{1}&v={2}", storeUrl, AppSettings.AppType, App.ShortVersion);
             }
         }
 
@@ -99,15 +97,15 @@ namespace Zenvitor.ZalveTec
         /// Joins a relative path onto the product URL, adding exactly one slash when the base lacks
         /// a trailing one; a path starting with "/" would still give a double slash.
         /// </summary>
-        public static string GetHelp(string urls)
+        public static string GetHelp(string path)
         {
-            string text = Zenvitor.CommUtilities.Native.CommNative.CommProductInfo.ProductUrl;
-            if (!text.EndsWith("/"))
+            string url = Zenvitor.CommUtilities.Native.CommNative.CommProductInfo.ProductUrl;
+            if (!url.EndsWith("/"))
             {
-                text += "/";
+                url += "/";
             }
-            text += urls;
-            return text;
+            url += path;
+            return url;
         }
 
         /// <summary>
