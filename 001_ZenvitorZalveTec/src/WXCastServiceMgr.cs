@@ -17,21 +17,12 @@ using Zenvitor.ZalveTec.Utils;
 using Zenvitor.ZalveTec.ViewModel;
 using Zenvitor.ZalveTec.Views;
 using Zenvitor.ZalveTec.Views.PhoneWindows;
-using Image = System.Windows.Controls.Image;
-using Point = System.Windows.Point;
-using MessageBox = System.Windows.MessageBox;
-using Window = System.Windows.Window;
 using Application = System.Windows.Application;
-using Microsoft.Win32;
 using Zenvitor.CommUtilities.Native;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
-using log4net.Core;
-using System.Net.Http;
 using System.Threading;
-using System.ServiceProcess;
 using Zenvitor.ZalveTec.Localization;
-using System.Security.Policy;
 
 namespace Zenvitor.ZalveTec
 {
@@ -57,7 +48,7 @@ namespace Zenvitor.ZalveTec
         private static Dictionary<int, PushError> pushErrorPairs = new Dictionary<int, PushError>();
 
         private static readonly string DeviceHistoryListPath = Path.Combine(AppSettings.UserAppDataDir, "history.dat");
-        public static readonly string LatestedMirrorListPath = Path.Combine(AppSettings.UserAppDataDir, "mirrored.dat");
+        public static readonly string LatestMirrorListPath = Path.Combine(AppSettings.UserAppDataDir, "mirrored.dat");
 
         private static log4net.ILog log = log4net.LogManager.GetLogger(typeof(WXCastServiceMgr));
         private static readonly string innerBonjourInstallFilex86 = Path.Combine(System.Windows.Forms.Application.StartupPath, @"Bonjour.msi");
@@ -69,7 +60,7 @@ namespace Zenvitor.ZalveTec
         private static WXCastOnDisconnected OnDisconnectedCallback = OnDisconnected;
         private static WXCastOnDeviceListChanged OnDeviceListChangedCallback = OnDeviceListChanged;
         private static WXCastOnFirstVideoFrame OnFirstVideoFrameCallback = OnFirstVideoFrame;
-        private static WXCastOnLogCallback OnLogCallback = OnLogAsync;
+        private static WXCastOnLogCallback OnLogCallback = OnLog;
         private static WXCastOnCaptureWindowState OnCaptureWindowStateCallback = OnCaptureWindowState;
 
         #endregion
@@ -146,7 +137,7 @@ namespace Zenvitor.ZalveTec
 
         public static void SaveLatestMirrorDevice()
         {
-            SaveSerializableFile(ParentWindowInfos, LatestedMirrorListPath);
+            SaveSerializableFile(ParentWindowInfos, LatestMirrorListPath);
         }
 
         public static void SaveSerializableFile<T>(ObservableCollection<T> collection, string path)
@@ -174,7 +165,7 @@ namespace Zenvitor.ZalveTec
             callback.onLogCallback = OnLogCallback;
             callback.onCaptureState = OnCaptureWindowStateCallback;
 
-            ParentWindowInfos = GetDeviceHistoryInfo<ParentWindowInfo>(LatestedMirrorListPath);
+            ParentWindowInfos = GetDeviceHistoryInfo<ParentWindowInfo>(LatestMirrorListPath);
 
             Task.Factory.StartNew(async () =>
             {
@@ -214,7 +205,7 @@ namespace Zenvitor.ZalveTec
                             MessageTipWindow dw = new MessageTipWindow();
                             try
                             {
-                                dw.Owner = (Window)global::ZalveTec.MainWindow.Instance;
+                                dw.Owner = global::ZalveTec.MainWindow.Instance;
                             }
                             catch (Exception)
                             {
@@ -259,7 +250,7 @@ namespace Zenvitor.ZalveTec
             WXConfigSet(AudioDeviceStr, AppSettings.VoiceIndex);
             WXConfigSet(VideoQualityStr, AppSettings.PcMirrorResolutionIndex - 1);
             WXSetAirplayQuality(AppSettings.AirPlayResolutionIndex);
-            WXConfigSet(AllowControl, AppSettings.AllowControl != false ? 1 : 0);
+            WXConfigSet(AllowControl, AppSettings.AllowControl ? 1 : 0);
             WXConfigSet(CursorVisibility, AppSettings.CursorIndex);
             WXConfigSet(FPSIntStr, AppSettings.FPSSetIndex * 30);
             WXConfigSet(VBitrateStr, AppSettings.BitrateIndex * 2000);
@@ -342,7 +333,6 @@ namespace Zenvitor.ZalveTec
 
         public static void WindowCapture(string name)
         {
-            byte[] windowByte = Encoding.UTF8.GetBytes(name);
             WXCastLib.WXWindowCapture(Encoding.UTF8.GetBytes(name));
         }
 
@@ -463,7 +453,7 @@ namespace Zenvitor.ZalveTec
                 }
             }
         }
-        private static void OnLogAsync(int level, string logStr)
+        private static void OnLog(int level, string logStr)
         {
             if (level == 5 && AppSettings.AppType == "ads-pin")
             {
@@ -472,7 +462,7 @@ namespace Zenvitor.ZalveTec
                     FeedbackLocalDialogWindow dlg = new FeedbackLocalDialogWindow();
                     try
                     {
-                        dlg.Owner = (Window)global::ZalveTec.MainWindow.Instance;
+                        dlg.Owner = global::ZalveTec.MainWindow.Instance;
                     }
                     catch (Exception)
                     {
@@ -560,9 +550,7 @@ namespace Zenvitor.ZalveTec
             {
                 string name = info.Name ?? "Letsview";
 
-                var type = ConnectType.SenderFormVNC;
-                
-                     ConnectMgr.AddConnectInfo(connectId, name, type);
+                     ConnectMgr.AddConnectInfo(connectId, name, ConnectType.SenderFormVNC);
 
                      BehaviorData.AddEventEX("Receive", "receiveDevice", BehaviorData.GetDeviceType(info.Type));
             }
@@ -601,7 +589,7 @@ namespace Zenvitor.ZalveTec
             }
             info.IsPushOut = false;
 
-            bool status1 = DeviceInfos.Any(info1 => info1.IsConnected);
+            bool anyConnected = DeviceInfos.Any(o => o.IsConnected);
 
             Application.Current.Dispatcher.Invoke(() =>
             {
@@ -609,7 +597,7 @@ namespace Zenvitor.ZalveTec
 
                 ConnectMgr.RemoveConnectInfo(connectId);
 
-                if (!status1)
+                if (!anyConnected)
                 {
                     NavigationServiceHelper.NavigateToPage(FrameType.PinCode, false, 0);
                 }
@@ -621,26 +609,25 @@ namespace Zenvitor.ZalveTec
 
         private static void OnDeviceListChanged(IntPtr device, int count)
         {
-            IntPtr ptDev = device;
             List<WXDevice> list = new List<WXDevice>();
-            if (ptDev != IntPtr.Zero && count > 0)
+            if (device != IntPtr.Zero && count > 0)
             {
                 int nDevSize = Marshal.SizeOf(typeof(WXDevice));
                 for (int i = 0; i < count; i++)
                 {
-                    WXDevice dev = (WXDevice)Marshal.PtrToStructure(IntPtr.Add(ptDev, i * nDevSize), typeof(WXDevice));
+                    WXDevice dev = (WXDevice)Marshal.PtrToStructure(IntPtr.Add(device, i * nDevSize), typeof(WXDevice));
                     list.Add(dev);
                 }
             }
 
-            ObservableCollection<DeviceInfo> c = new ObservableCollection<DeviceInfo>();
+            ObservableCollection<DeviceInfo> connectedDeviceInfos = new ObservableCollection<DeviceInfo>();
             if (list.Count > 0)
             {
                 foreach (WXDevice wxDevice in list)
                 {
                     if (wxDevice.type != 5)
                     {
-                            c.Add(new DeviceInfo()
+                            connectedDeviceInfos.Add(new DeviceInfo()
                             {
                                 Name = GetStringByByte(wxDevice.name),
                                 IP = GetStringByByte(wxDevice.ip),
@@ -683,7 +670,7 @@ namespace Zenvitor.ZalveTec
                 
             }
 
-            ConnectedDeviceInfos = c;
+            ConnectedDeviceInfos = connectedDeviceInfos;
             DelegateHelper.OnDeviceListChanged?.Invoke();
         }
 
@@ -698,7 +685,7 @@ namespace Zenvitor.ZalveTec
             int nItemCount = 0;
             IntPtr monitorList = WXCastLib.WXGetMonitorList(ref nItemCount);
 
-            List<ScreenInfo> list1 = new List<ScreenInfo>();
+            List<ScreenInfo> screenInfos = new List<ScreenInfo>();
             if (monitorList != IntPtr.Zero && nItemCount > 0)
             {
                 int nDevSize = Marshal.SizeOf(typeof(ScreenInfo));
@@ -707,26 +694,26 @@ namespace Zenvitor.ZalveTec
                     ScreenInfo monitorInfo =
                         (ScreenInfo)Marshal.PtrToStructure(IntPtr.Add(monitorList, i * nDevSize),
                             typeof(ScreenInfo));
-                    list1.Add(monitorInfo);
+                    screenInfos.Add(monitorInfo);
                 }
             }
 
-            IntPtr windowlList = WXCastLib.WXGetWindowList(ref nItemCount);
-            List<WindowInfo> list2 = new List<WindowInfo>();
-            if (windowlList != IntPtr.Zero && nItemCount > 0)
+            IntPtr windowList = WXCastLib.WXGetWindowList(ref nItemCount);
+            List<WindowInfo> windowInfos = new List<WindowInfo>();
+            if (windowList != IntPtr.Zero && nItemCount > 0)
             {
                 int nDevSize = Marshal.SizeOf(typeof(WindowInfo));
                 for (int i = 0; i < nItemCount; i++)
                 {
                     WindowInfo windInfo =
-                        (WindowInfo)Marshal.PtrToStructure(IntPtr.Add(windowlList, i * nDevSize), typeof(WindowInfo));
-                    list2.Add(windInfo);
+                        (WindowInfo)Marshal.PtrToStructure(IntPtr.Add(windowList, i * nDevSize), typeof(WindowInfo));
+                    windowInfos.Add(windInfo);
                 }
             }
 
-            if (list1.Count > 0)
+            if (screenInfos.Count > 0)
             {
-                foreach (ScreenInfo info in list1)
+                foreach (ScreenInfo info in screenInfos)
                 {
                     try
                     {
@@ -746,11 +733,11 @@ namespace Zenvitor.ZalveTec
                 }
 
             }
-            if (list2.Count > 0)
+            if (windowInfos.Count > 0)
             {
 
 
-                foreach (WindowInfo info in list2)
+                foreach (WindowInfo info in windowInfos)
                 {
                     try
                     {

@@ -1,9 +1,5 @@
-using Zenvitor.ZalveTec;
-using Zenvitor.ZalveTec.Localization;
-using Zenvitor.ZalveTec.Views;
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Interop;

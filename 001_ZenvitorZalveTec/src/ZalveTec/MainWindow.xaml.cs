@@ -1,7 +1,5 @@
 using Zenvitor.ZalveTec;
 using Zenvitor.ZalveTec.AppClasses;
-using Zenvitor.ZalveTec.Controls;
-using Zenvitor.ZalveTec.Helper;
 using Zenvitor.ZalveTec.Localization;
 using Zenvitor.ZalveTec.ViewModel;
 using Zenvitor.ZalveTec.Views.PhoneWindows;
@@ -13,7 +11,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
@@ -114,7 +111,7 @@ namespace ZalveTec
             Application.Current.Dispatcher.Invoke(() =>
             {
                 // The tip shows only after the first launch and only to users not logged in.
-                if (AppSettings.IsFirstLanuch != true && Account.IsLogged != true)
+                if (!AppSettings.IsFirstLanuch && !Account.IsLogged)
                 {
                     this.loginPopTimer.Start();
                     this.loginPop.IsOpen = true;
@@ -235,7 +232,7 @@ namespace ZalveTec
             const double ratio = 0.7;
             // Width-to-height ratio kept when the window is resized; height times this value gives
             // the width. Example: 700 high gives about 1132 wide.
-            const double windowRadio = 1.6172506738544474;
+            const double windowRatio = 1.6172506738544474;
             double preHeight;
             double curWidth;
 
@@ -256,27 +253,27 @@ namespace ZalveTec
                     // Landscape branch: height is 70% of the working area, width follows the
                     // ratio. Example: 1040 high at scale 1 gives 728 high and about 1177 wide.
                     preHeight = screen.WorkingArea.Height * ratio / dpiFactorY;
-                    curWidth = preHeight * windowRadio;
+                    curWidth = preHeight * windowRatio;
 
                     // If the ratio-derived width still overflows, width becomes the limit and
                     // height is derived from it instead.
                     if (curWidth > screen.WorkingArea.Width / dpiFactorX)
                     {
                         curWidth = screen.WorkingArea.Width * ratio / dpiFactorX;
-                        preHeight = curWidth / windowRadio;
+                        preHeight = curWidth / windowRatio;
                     }
                 }
                 else
                 {
                     curWidth = screen.WorkingArea.Width * ratio / dpiFactorX;
-                    preHeight = curWidth / windowRadio;
+                    preHeight = curWidth / windowRatio;
 
                     // Keeps 60 extra units of vertical room; if the derived height plus that
                     // margin overflows, height becomes 70% of the working area and width follows.
                     if (preHeight + 60 > screen.WorkingArea.Height / dpiFactorY)
                     {
                         preHeight = screen.WorkingArea.Height * ratio / dpiFactorY;
-                        curWidth = preHeight * windowRadio;
+                        curWidth = preHeight * windowRatio;
                     }
                 }
                 Application.Current.Dispatcher.Invoke(() =>
@@ -300,7 +297,7 @@ namespace ZalveTec
 
             log.Info("Start checkup silent");
 
-            if (AppSettings.IsFirstLanuch != true)
+            if (!AppSettings.IsFirstLanuch)
             {
                 // Checks for updates one second after rendering, off the UI thread, and not on the
                 // first launch.
