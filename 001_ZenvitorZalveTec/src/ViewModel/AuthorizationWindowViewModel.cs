@@ -2,7 +2,6 @@ using Zenvitor.ZalveTec.Localization;
 using ZalveTec;
 using GalaSoft.MvvmLight.Command;
 using System;
-using System.Windows;
 using System.Windows.Threading;
 
 namespace Zenvitor.ZalveTec.ViewModel

@@ -1,12 +1,8 @@
 using Zenvitor.ZalveTec.AppClasses;
 using Zenvitor.ZalveTec.Localization;
 using Zenvitor.ZalveTec.Models;
-using Zenvitor.ZalveTec.Utils;
-using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;

@@ -2,9 +2,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Zenvitor.ZalveTec.Utils;
-using Zenvitor.ZalveTec.Views;
-using System.Windows;
 
 namespace Zenvitor.ZalveTec.ViewModel
 {

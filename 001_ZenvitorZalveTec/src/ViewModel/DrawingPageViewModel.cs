@@ -1,6 +1,5 @@
 using Zenvitor.ZalveTec.Localization;
 using Zenvitor.ZalveTec.Utils;
-using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using log4net;
 using System;

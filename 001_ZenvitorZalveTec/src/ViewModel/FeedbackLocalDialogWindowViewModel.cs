@@ -1,8 +1,4 @@
 using GalaSoft.MvvmLight.Command;
-using Zenvitor.ZalveTec.Controls;
-using Zenvitor.ZalveTec.AppClasses;
-using log4net;
-using System.Windows.Threading;
 
 namespace Zenvitor.ZalveTec.ViewModel
 {

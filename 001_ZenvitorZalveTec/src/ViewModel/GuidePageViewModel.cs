@@ -1,12 +1,5 @@
-using GalaSoft.MvvmLight.CommandWpf;
-using Zenvitor.ZalveTec.AppClasses;
 using Zenvitor.ZalveTec.Localization;
-using System.Net.NetworkInformation;
-using System.Windows;
-using Zenvitor.ZalveTec.Models;
 using ZalveTec;
-using log4net;
-using System.Drawing.Imaging;
 
 namespace Zenvitor.ZalveTec.ViewModel
 {

@@ -11,7 +11,6 @@ using GalaSoft.MvvmLight.Command;
 using log4net;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -51,9 +50,9 @@ namespace Zenvitor.ZalveTec.ViewModel
 
         private List<ModuleChooseInfo> workSpaceList;
         private ModuleChooseInfo selectedItem;
-        private string workespaceStr;
+        private string workspaceStr;
         private bool showGuidePage = true;
-        private ImageSource workeSpaceImage;
+        private ImageSource workspaceImage;
         public string TitleName
         {
             get { return titleName; }
@@ -277,21 +276,21 @@ namespace Zenvitor.ZalveTec.ViewModel
             }
         }
 
-        public string WorkespaceStr
+        public string WorkspaceStr
         {
-            get { return workespaceStr; }
+            get { return workspaceStr; }
             set
             {
-                Set(ref workespaceStr , value);
+                Set(ref workspaceStr , value);
             }
         }
 
-        public ImageSource WorkeSpaceImage
+        public ImageSource WorkspaceImage
         {
-            get { return workeSpaceImage; }
+            get { return workspaceImage; }
             set
             {
-                Set(ref workeSpaceImage , value);
+                Set(ref workspaceImage , value);
             }
         }
         /// <summary>
@@ -364,7 +363,6 @@ namespace Zenvitor.ZalveTec.ViewModel
                     NavigationServiceHelper.NavigateToPage(module.FrameTypeTag, false, 0);
                     break;
                 case FrameType.Usb:
-                    Process process = new Process();
                     NavigationServiceHelper.NavigateToPage(FrameType.Usb, false, 0);
                     break;
                 default:
@@ -463,8 +461,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             MaxTips = Localization.LangEx.Get("Maxmize");
             RestoreTips = Localization.LangEx.Get("Restore");
             CloseTips = Localization.LangEx.Get("Close");
-            var si = "purchase" + Urls.GetShort();
-            PurchaseImage = ImageResFileHelper.GetPngImage(si, true);
+            PurchaseImage = ImageResFileHelper.GetPngImage("purchase" + Urls.GetShort(), true);
             WorkSpaceList = PlugInfoHelper.InitInfo();
             IsChn = AppSettings.IsChineseSimplified;
         }
@@ -523,9 +520,9 @@ namespace Zenvitor.ZalveTec.ViewModel
             BehaviorData.AddEventEX("ClickMenu" , "feedback" , "1");
             try
             {
-                foreach (var v in Directory.EnumerateFiles(Path.Combine(AppSettings.UserAppDataPath , "log\\") , "*"))
+                foreach (var logFile in Directory.EnumerateFiles(Path.Combine(AppSettings.UserAppDataPath , "log\\") , "*"))
                 {
-                    Feedback.AddLogFile(v , false);
+                    Feedback.AddLogFile(logFile , false);
                 }
             }
             catch (System.Exception ex)
@@ -592,7 +589,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// </summary>
         public int GetAuthorityFormWin(string key , string name)
         {
-            bool flag = false;
+            bool dialogClosed = false;
             bool result = false;
             Application.Current.Dispatcher.InvokeAsync(new Action(() => {
                 AuthorizationWindow authorizationWindow = new AuthorizationWindow(key , name);
@@ -606,15 +603,15 @@ namespace Zenvitor.ZalveTec.ViewModel
                 {
                     result = false;
                 }
-                flag = true;
+                dialogClosed = true;
             }));
-            // flag is set only after ShowDialog returns, so the wait can last as long as the
+            // dialogClosed is set only after ShowDialog returns, so the wait can last as long as the
             // dialog stays open; the answer can arrive up to 500 ms before it is seen.
-            while (!flag)
+            while (!dialogClosed)
             {
                 Thread.Sleep(500);
             }
-            return result == true ? 1 : 0;
+            return result ? 1 : 0;
         }
 
         /// <summary>

@@ -6,8 +6,6 @@ using System.Windows.Media;
 
 namespace Zenvitor.ZalveTec.ViewModel
 {
-    using Zenvitor.ZalveTec.Utils;
-
     /// <summary>
     /// Shown while casting is active; closing the window or pressing disconnect ends the session
     /// with the device.

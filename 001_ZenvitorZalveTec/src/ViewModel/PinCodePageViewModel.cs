@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Management;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using log4net;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Zenvitor.ZalveTec.Helper;
 using System.Windows;
@@ -15,10 +13,8 @@ using Zenvitor.ZalveTec.Localization;
 using System.Diagnostics;
 using Zenvitor.ZalveTec.Models;
 using Zenvitor.ZalveTec.AppClasses;
-using Zenvitor.ZalveTec.Controls;
 using Zenvitor.ZalveTec.Utils;
 using System.Text;
-using System.Windows.Interop;
 using System.Windows.Threading;
 
 namespace Zenvitor.ZalveTec.ViewModel
@@ -771,7 +767,7 @@ namespace Zenvitor.ZalveTec.ViewModel
 
             LockMirrorCodeCommand = new RelayCommand(LockMirrorCodeCommandImp);
 
-            CloseHsitoryConnectErrorCommand = new RelayCommand(CloseHsitoryConnectErrorCommandImp);
+            CloseHsitoryConnectErrorCommand = new RelayCommand(CloseHistoryConnectErrorCommandImp);
             ClearErrorCommand = new RelayCommand(ClearErrorCommandImp);
 
             InputEnabled = false;
@@ -852,7 +848,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             DeviceHistoryConnectError = false;
             timer.Stop();
         }
-        private void CloseHsitoryConnectErrorCommandImp()
+        private void CloseHistoryConnectErrorCommandImp()
         {
             DeviceHistoryConnectError = false;
             timer.Stop();
@@ -891,8 +887,8 @@ namespace Zenvitor.ZalveTec.ViewModel
             BehaviorData.AddEventEX("PasskeyConnectPage", "castTo", MirrorSelectedIndex == 0 ? "share" : (MirrorSelectedIndex == 2 ? "extend" : "pull"));
 
             // The command parameter must be a DeviceInfo. Any other type makes this cast throw.
-            var model = (DeviceInfo)obj;
-            var id = WXCastServiceMgr.WXCastAddMirrorDevice(model.IP);
+            var device = (DeviceInfo)obj;
+            var id = WXCastServiceMgr.WXCastAddMirrorDevice(device.IP);
             // An id of 0 from WXCastAddMirrorDevice means the device could not be added. The error
             // is then shown and the timer hides it again.
             if (id == 0)
@@ -1076,7 +1072,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             PushErrorCode = PushError.SelfPinCode;
         }
 
-        private void ConnectingCommandImp(string obj)
+        private void ConnectingCommandImp(string code)
         {
             try
             {
@@ -1087,8 +1083,8 @@ namespace Zenvitor.ZalveTec.ViewModel
                 ConnectingError = false;
                 InputClear = false;
                 // Entering this machine's own code is rejected before any connect attempt. The
-                // check ignores case. It throws if obj is null.
-                if (obj.ToLower() == PinCode.ToLower())
+                // check ignores case. It throws if code is null.
+                if (code.ToLower() == PinCode.ToLower())
                 {
                     BehaviorData.AddEventEX("PasskeyConnectPage", "statusCast", "0");
                     BehaviorData.AddEventEX("PasskeyConnectPage", "reasonFailed", "owncode");
@@ -1108,7 +1104,7 @@ namespace Zenvitor.ZalveTec.ViewModel
                     PushErrorCode = PushError.NoError;
                     // The code is sent in upper case, which matches the case-insensitive
                     // comparison above.
-                    var id = WXCastServiceMgr.WXCastAddMirrorDevice(obj.ToUpper());
+                    var id = WXCastServiceMgr.WXCastAddMirrorDevice(code.ToUpper());
                     if (id == 0)
                     {
                         PushErrorCode = PushError.ErrorCode;
@@ -1120,7 +1116,7 @@ namespace Zenvitor.ZalveTec.ViewModel
                     Connecting = false;
                     // Only ErrorCode is ever set in this block, so only a zero id leads to the
                     // error path here.
-                    ConnectingError = !(PushErrorCode == PushError.NoError);
+                    ConnectingError = PushErrorCode != PushError.NoError;
                     if (ConnectingError)
                     {
                         BehaviorData.AddEventEX("PasskeyConnectPage", "byCode", "0");

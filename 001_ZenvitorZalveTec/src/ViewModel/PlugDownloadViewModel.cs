@@ -16,7 +16,7 @@ namespace Zenvitor.ZalveTec.ViewModel
     {
         #region Property
 
-        private PlugInfo p;
+        private PlugInfo plugInfo;
         /// <summary>
         /// 窗口属性
         /// </summary>
@@ -156,8 +156,8 @@ namespace Zenvitor.ZalveTec.ViewModel
 
         public PlugDownloadViewModel(object obj)
         {
-            p = obj as PlugInfo;
-            var result = p.Plug_Localize.Find(x => x.Lang.Equals(PlugInfoHelper.GetSettingLanguage()));
+            plugInfo = obj as PlugInfo;
+            var localized = plugInfo.Plug_Localize.Find(x => x.Lang.Equals(PlugInfoHelper.GetSettingLanguage()));
 
             WindowLogo = ImageResFileHelper.GetMulianSvgImage("logo");
             Application.Current.Dispatcher.Invoke(() =>
@@ -167,18 +167,18 @@ namespace Zenvitor.ZalveTec.ViewModel
             ChangeLang();
             ImageWidth = 73;
             ImageHeight = 66;
-            DescribeStr = result.Name;
-            if (p.Plug_id == 422)
+            DescribeStr = localized.Name;
+            if (plugInfo.Plug_id == 422)
             {
                 DescribeAdditional = LangEx.Get("InstallTipsGraffiti");
                 DescribeImage = ImageResFileHelper.GetMulianSvgImage("downloadRemote");
             }
-            else if (p.Plug_id == 476)
+            else if (plugInfo.Plug_id == 476)
             {
                 DescribeImage = ImageResFileHelper.GetMulianSvgImage("downloadPlug");
                 DescribeAdditional = LangEx.Get("InstallTipsRemote");
             }
-            else if(p.Plug_id == 535)
+            else if(plugInfo.Plug_id == 535)
             {
                 DescribeImage = ImageResFileHelper.GetPngImage("remoteMax", true);
                 DescribeAdditional = string.Empty;
@@ -209,7 +209,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                if (p == null)
+                if (plugInfo == null)
                 {
                     WindowResult = true;
                     return;
@@ -217,11 +217,11 @@ namespace Zenvitor.ZalveTec.ViewModel
                 IsDownLoad = true;
                 var downloadDir = AppSettings.PlugInDir;
 
-                var installDir = Path.Combine(AppSettings.PlugInDir, p.Plug_dirName);
+                var installDir = Path.Combine(AppSettings.PlugInDir, plugInfo.Plug_dirName);
                 log.InfoFormat("InstallPath : {0}", installDir);
-                if (File.Exists(Path.Combine(AppSettings.PlugInDir, p.Plug_execName.ToLower())))
+                if (File.Exists(Path.Combine(AppSettings.PlugInDir, plugInfo.Plug_execName.ToLower())))
                 {
-                    File.Delete(Path.Combine(AppSettings.PlugInDir, p.Plug_execName.ToLower()));
+                    File.Delete(Path.Combine(AppSettings.PlugInDir, plugInfo.Plug_execName.ToLower()));
                 }
 
                 try
@@ -244,7 +244,7 @@ namespace Zenvitor.ZalveTec.ViewModel
                     log.Error(e.ToString());
                 }
 
-                BehaviorData.AddEventEX(p.Plug_id == 422 ? "ModuleClickDrawing" : "ModuleClickRemote", p.Plug_id == 422 ? "downloadDrawing" : "downloadRemote", "1");
+                BehaviorData.AddEventEX(plugInfo.Plug_id == 422 ? "ModuleClickDrawing" : "ModuleClickRemote", plugInfo.Plug_id == 422 ? "downloadDrawing" : "downloadRemote", "1");
 
                 DownLoadPlug();
             });
@@ -252,7 +252,7 @@ namespace Zenvitor.ZalveTec.ViewModel
 
         private void DownLoadPlug()
         {
-            if (p == null)
+            if (plugInfo == null)
             {
                 return;
             }
@@ -271,7 +271,7 @@ namespace Zenvitor.ZalveTec.ViewModel
                     log.WarnFormat("Create PlugDirecotory Failed!  " + e.Message);
                 }
             }
-            http.DownloadFileAsync(p.Plug_downloadUrl, ProgressChangedDelegate, CompletedDelegate, true, AppSettings.PlugInDir);
+            http.DownloadFileAsync(plugInfo.Plug_downloadUrl, ProgressChangedDelegate, CompletedDelegate, true, AppSettings.PlugInDir);
         }
 
         private void CompletedDelegate(object sender, EasyHttp.CompletedEventArgs e)
@@ -279,32 +279,32 @@ namespace Zenvitor.ZalveTec.ViewModel
             if (e.Error != null)
             {
                 log.Error(e.Error);
-                p.CurrentPrecent = 0d;
-                p.Plug_Downloading = false;
+                plugInfo.CurrentPrecent = 0d;
+                plugInfo.Plug_Downloading = false;
                 WindowResult = false;
                 return;
             }
 
-            p.Plug_Downloading = false;
+            plugInfo.Plug_Downloading = false;
             //install proc
-            InstallPlug(p);
+            InstallPlug(plugInfo);
         }
 
-        private void InstallPlug(PlugInfo p)
+        private void InstallPlug(PlugInfo plugInfo)
         {
-            p.Plug_name = LangEx.Get("PlugInstallTip");
+            plugInfo.Plug_name = LangEx.Get("PlugInstallTip");
 
-            var Proc = new Process();
+            var process = new Process();
             var path = string.Empty;
-            if (p.Plug_id == 535)
+            if (plugInfo.Plug_id == 535)
             {
-                path = Path.Combine(AppSettings.PlugInDir, p.Plug_installName);
+                path = Path.Combine(AppSettings.PlugInDir, plugInfo.Plug_installName);
             }
             else
             {
-                path = Path.Combine(AppSettings.PlugInDir, p.Plug_execName.ToLower());
+                path = Path.Combine(AppSettings.PlugInDir, plugInfo.Plug_execName.ToLower());
             }
-            var installDir = Path.Combine(AppSettings.PlugInDir, p.Plug_dirName);
+            var installDir = Path.Combine(AppSettings.PlugInDir, plugInfo.Plug_dirName);
             if (!Directory.Exists(installDir))
             {
                 Directory.CreateDirectory(installDir);
@@ -314,21 +314,21 @@ namespace Zenvitor.ZalveTec.ViewModel
             {
                 try
                 {
-                    p.Plug_Installed = true;
-                    Proc.StartInfo.FileName = path;
-                    if (p.Plug_id == 535)
+                    plugInfo.Plug_Installed = true;
+                    process.StartInfo.FileName = path;
+                    if (plugInfo.Plug_id == 535)
                     {
-                        Proc.StartInfo.Arguments = "/S /D=" + installDir;
+                        process.StartInfo.Arguments = "/S /D=" + installDir;
 
                     }
                     else
                     {
-                        Proc.StartInfo.Arguments = string.Format("/verysilent /DIR=\"{0}\" /LANG=\"{1}\"", installDir, AppSettings.Language);
+                        process.StartInfo.Arguments = string.Format("/verysilent /DIR=\"{0}\" /LANG=\"{1}\"", installDir, AppSettings.Language);
 
                     }
 
-                    Proc.Start();
-                    Proc.WaitForExit();
+                    process.Start();
+                    process.WaitForExit();
                     log.Info("Application installed successfully!");
                 }
                 catch (Exception e)
@@ -340,13 +340,13 @@ namespace Zenvitor.ZalveTec.ViewModel
             {
                 log.Info("The file do not exists");
             }
-            Proc.Dispose();
+            process.Dispose();
 
-            p.Plug_Installed = File.Exists(Path.Combine(AppSettings.PlugInDir, p.Plug_dirName, p.Plug_execName));
+            plugInfo.Plug_Installed = File.Exists(Path.Combine(AppSettings.PlugInDir, plugInfo.Plug_dirName, plugInfo.Plug_execName));
            
-            if (File.Exists(p.Plug_LaunchedPath))
+            if (File.Exists(plugInfo.Plug_LaunchedPath))
             {
-                p.Plug_NeedUpdate = false;
+                plugInfo.Plug_NeedUpdate = false;
             }
             WindowResult = true;
 

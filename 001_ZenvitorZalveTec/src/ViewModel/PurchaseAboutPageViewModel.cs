@@ -4,7 +4,6 @@ using Zenvitor.ZalveTec.Models;
 using GalaSoft.MvvmLight.Command;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
@@ -415,32 +414,32 @@ namespace Zenvitor.ZalveTec.ViewModel
             Application.Current.Dispatcher.InvokeAsync(() =>
             {
                 //基础版价格和高级版价格一样
-                PurchaseLocalInfo info1 = new PurchaseLocalInfo();
-                PurchaseLocalInfo info2 = new PurchaseLocalInfo();
+                PurchaseLocalInfo vipInfo = new PurchaseLocalInfo();
+                PurchaseLocalInfo enterpriseInfo = new PurchaseLocalInfo();
                 // Key 3 or 1 is the yearly or monthly plan that feeds both Basic and Advanced. Key
                 // 4 or 2 feeds Enterprise. A missing key leaves null here, which the null checks
                 // below turn into dashes.
-                PurchaseServiceHelper.purchaseInfos.TryGetValue(IsPlanByYear ? 3 : 1, out info1);
-                PurchaseServiceHelper.purchaseInfos.TryGetValue(IsPlanByYear ? 4 : 2, out info2);
-                if (info1 != null)
+                PurchaseServiceHelper.purchaseInfos.TryGetValue(IsPlanByYear ? 3 : 1, out vipInfo);
+                PurchaseServiceHelper.purchaseInfos.TryGetValue(IsPlanByYear ? 4 : 2, out enterpriseInfo);
+                if (vipInfo != null)
                 {
                     //Basic
-                    BasicCurrency = info1.CurrencyPrefix;
-                    BasicCurrencySuffix = info1.CurrencySuffix;
+                    BasicCurrency = vipInfo.CurrencyPrefix;
+                    BasicCurrencySuffix = vipInfo.CurrencySuffix;
                     // Basic is free, so it reuses the Advanced currency and duration text but
                     // always shows a price of 0.
                     BasicPrice = "0";
-                    BasicDuration = info1.PriceDetail;
+                    BasicDuration = vipInfo.PriceDetail;
 
                     //Advanced
-                    AdvancedCurrency = info1.CurrencyPrefix;
-                    AdvancedCurrencySuffix = info1.CurrencySuffix;
-                    AdvancedPrice = info1.AvgPrice;
-                    AdvancedDuration = info1.PriceDetail;
+                    AdvancedCurrency = vipInfo.CurrencyPrefix;
+                    AdvancedCurrencySuffix = vipInfo.CurrencySuffix;
+                    AdvancedPrice = vipInfo.AvgPrice;
+                    AdvancedDuration = vipInfo.PriceDetail;
 
                     //PlanYear
-                    if (IsPlanByYear && !string.IsNullOrEmpty(info1.Preferential))
-                        RightStr = LangEx.Get("PlanYear") + string.Format(" ({0})", info1.Preferential);
+                    if (IsPlanByYear && !string.IsNullOrEmpty(vipInfo.Preferential))
+                        RightStr = LangEx.Get("PlanYear") + string.Format(" ({0})", vipInfo.Preferential);
                 }
                 else
                 {
@@ -448,13 +447,13 @@ namespace Zenvitor.ZalveTec.ViewModel
                     AdvancedPrice = "---";
                 }
 
-                if (info2 != null)
+                if (enterpriseInfo != null)
                 {
                     //Enterprise
-                    EnterpriseCurrency = info2.CurrencyPrefix;
-                    EnterpriseCurrencySuffix = info2.CurrencySuffix;
-                    EnterprisePrice = info2.AvgPrice;
-                    EnterpriseDuration = info2.PriceDetail;
+                    EnterpriseCurrency = enterpriseInfo.CurrencyPrefix;
+                    EnterpriseCurrencySuffix = enterpriseInfo.CurrencySuffix;
+                    EnterprisePrice = enterpriseInfo.AvgPrice;
+                    EnterpriseDuration = enterpriseInfo.PriceDetail;
                 }
                 else
                 {
@@ -473,8 +472,8 @@ namespace Zenvitor.ZalveTec.ViewModel
             int preferential = 0;
             if (IsPlanByYear && dic.Count >= 4)
             {
-                int month = 0;
-                int year = 0;
+                int vipDiscount = 0;
+                int enterpriseDiscount = 0;
                 PurchaseLocalInfo info1 = new PurchaseLocalInfo();
                 PurchaseLocalInfo info2 = new PurchaseLocalInfo();
 
@@ -490,9 +489,9 @@ namespace Zenvitor.ZalveTec.ViewModel
 
                 if (v1 != 0 && v2 != 0)
                 {
-                    // The variable names are swapped: month holds the Vip discount (keys 1 and 3)
-                    // and year holds the Enterprise discount (keys 2 and 4).
-                    month = (int)Math.Ceiling((v1 - v2) * 100 / v1);
+                    // vipDiscount compares keys 1 and 3; enterpriseDiscount below compares keys 2
+                    // and 4.
+                    vipDiscount = (int)Math.Ceiling((v1 - v2) * 100 / v1);
                 }
 
                 PurchaseServiceHelper.purchaseInfos.TryGetValue(2, out info1);
@@ -505,10 +504,10 @@ namespace Zenvitor.ZalveTec.ViewModel
 
                 if (v1 != 0 && v2 != 0)
                 {
-                    year = (int)Math.Ceiling((v1 - v2) * 100 / v1);
+                    enterpriseDiscount = (int)Math.Ceiling((v1 - v2) * 100 / v1);
                 }
 
-                preferential = month >= year ? month : year;
+                preferential = vipDiscount >= enterpriseDiscount ? vipDiscount : enterpriseDiscount;
             }
 
             return preferential;
@@ -558,22 +557,22 @@ namespace Zenvitor.ZalveTec.ViewModel
             };
             // The tip text is expected to have the form "prefix#link#suffix". Any other number of
             // parts leaves the three fields unchanged.
-            var refreshVipPageloc = LangEx.Get("CommercialTips").Split('#');
+            var tipParts = LangEx.Get("CommercialTips").Split('#');
 
-            if (refreshVipPageloc.Length == 3)
+            if (tipParts.Length == 3)
             {
-                EnterpriseDescribePrefix = refreshVipPageloc[0];
-                EnterpriseHyper = refreshVipPageloc[1];
-                EnterpriseDescribeSuffix = refreshVipPageloc[2];
+                EnterpriseDescribePrefix = tipParts[0];
+                EnterpriseHyper = tipParts[1];
+                EnterpriseDescribeSuffix = tipParts[2];
             }
 
             EnterpriseButtonStr = LangEx.Get("AdvancedButton"); //为了便于今后修改，重复赋值
 
             // The banner image is chosen by the short language code from Urls.GetShort.
-            var en = "banner-"+Urls.GetShort();
+            var bannerName = "banner-"+Urls.GetShort();
 
             //Banner图片
-            BannerImage = ImageResFileHelper.GetPngImage(en , true);
+            BannerImage = ImageResFileHelper.GetPngImage(bannerName , true);
         }
     }
 }

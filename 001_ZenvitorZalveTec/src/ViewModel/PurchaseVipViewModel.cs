@@ -1,7 +1,5 @@
-using Zenvitor.ZalveTec.AppClasses;
 using GalaSoft.MvvmLight.Command;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media;
 
 namespace Zenvitor.ZalveTec.ViewModel

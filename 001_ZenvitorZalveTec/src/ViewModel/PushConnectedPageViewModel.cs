@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Command;
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
@@ -8,8 +7,6 @@ using System.Windows.Threading;
 
 using Zenvitor.ZalveTec.AppClasses;
 using Zenvitor.ZalveTec.Localization;
-using Zenvitor.ZalveTec.Models;
-using Zenvitor.ZalveTec.Utils;
 
 namespace Zenvitor.ZalveTec.ViewModel
 {
@@ -211,7 +208,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// Stays false until DoChoosePush enables it, so a click during the first 300 ms does
         /// nothing.
         /// </summary>
-        private bool CanClick;
+        private bool canClick;
 
         /// <summary>
         /// 恒定300ms等待时间后开始选屏
@@ -221,7 +218,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             await Task.Delay(300);
             Application.Current.Dispatcher.Invoke(() =>
             {
-                CanClick = true;
+                canClick = true;
                 ChoosePushCommandImp();
             });
         }
@@ -247,7 +244,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         private void ChoosePushCommandImp()
         {
             //loading过程中，禁止投屏
-            if (!CanClick) return;
+            if (!canClick) return;
             // The modal picker blocks the UI thread. Anything other than true, including a null
             // result, counts as cancelled.
             bool isOk = new Views.ChoosePushWindow() { Owner = global::ZalveTec.MainWindow.Instance }.ShowDialog().GetValueOrDefault();
@@ -296,11 +293,11 @@ namespace Zenvitor.ZalveTec.ViewModel
             }
         }
 
-        private void IsConnecting(bool flag)
+        private void IsConnecting(bool isConnecting)
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                if (flag)
+                if (isConnecting)
                 {
 
                     Connecting = true;

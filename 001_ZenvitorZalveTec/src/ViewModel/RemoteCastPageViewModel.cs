@@ -2,14 +2,9 @@ using System;
 using Zenvitor.ZalveTec.Localization;
 using GalaSoft.MvvmLight.Command;
 using System.Windows.Media;
-using System.Timers;
-using Zenvitor.CommUtilities;
 using Zenvitor.ZalveTec.Utils;
-using Zenvitor.ZalveTec.Models;
 using System.Linq;
 using log4net;
-using Newtonsoft.Json;
-using Zenvitor.ZalveTec.AppClasses;
 
 namespace Zenvitor.ZalveTec.ViewModel
 {

@@ -2,12 +2,9 @@ using System;
 using System.Linq;
 using System.Windows.Media;
 using System.Windows;
-using System.Windows.Media.TextFormatting;
 using GalaSoft.MvvmLight.Command;
 using Zenvitor.ZalveTec.Utils;
-using log4net;
 using Zenvitor.ZalveTec.Localization;
-using Zenvitor.ZalveTec.Helper;
 
 namespace Zenvitor.ZalveTec.ViewModel
 {

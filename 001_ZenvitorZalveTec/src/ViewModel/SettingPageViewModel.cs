@@ -4,7 +4,6 @@ using Zenvitor.ZalveTec.Localization;
 using Zenvitor.ZalveTec.Models;
 using Zenvitor.ZalveTec.Utils;
 using Zenvitor.ZalveTec.Views.PhoneWindows;
-using Zenvitor.CommUtilities.Native;
 using GalaSoft.MvvmLight.Command;
 using System;
 using System.Collections.Generic;
@@ -580,18 +579,18 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// <summary>
         /// 禁止输入特殊字符
         /// </summary>
-        /// <param name="obj"></param>
-        private void ChangeNameTextInputCommandImp(TextCompositionEventArgs obj)
+        /// <param name="args"></param>
+        private void ChangeNameTextInputCommandImp(TextCompositionEventArgs args)
         {
             // The ampersand is blocked when typed, and save strips it as well, since text can
             // still be pasted in.
-            if (obj.Text.Contains('&'))
+            if (args.Text.Contains('&'))
             {
-                obj.Handled = true;
+                args.Handled = true;
             }
         }
 
-        private void ChangeNameKeyDownCommandImp(KeyEventArgs obj)
+        private void ChangeNameKeyDownCommandImp(KeyEventArgs args)
         {
 
         }
@@ -628,11 +627,11 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// </summary>
         private void KeyboardFocusCommandImp(KeyboardFocusChangedEventArgs args)
         {
-            var m = args.Source as TextBox;
-            m.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#EAEDF7"));
-            m.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#333333"));
+            var textBox = args.Source as TextBox;
+            textBox.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#EAEDF7"));
+            textBox.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#333333"));
             ShowPlaceText = false;
-            ResetHotKeys((string)m.Tag);
+            ResetHotKeys((string)textBox.Tag);
         }
 
         private void ShotcutLostFocuseCommandImp()
@@ -650,8 +649,8 @@ namespace Zenvitor.ZalveTec.ViewModel
             {
                 return;
             }
-            var m = args.Source as TextBox;
-            ResetHotKeys((string)m.Tag);
+            var textBox = args.Source as TextBox;
+            ResetHotKeys((string)textBox.Tag);
         }
 
         private void OpenFileDirCommandImp(string str)
@@ -770,8 +769,8 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// </summary>
         private void ShotcutSaveCommandImp(KeyEventArgs args)
         {
-            var m = args.Source as TextBox;
-            var tag = (string)m.Tag;
+            var textBox = args.Source as TextBox;
+            var tag = (string)textBox.Tag;
             var value = string.Empty;
             if (hotKeys.ContainsKey(tag))
             {
@@ -779,8 +778,8 @@ namespace Zenvitor.ZalveTec.ViewModel
                 if (!HotKeyHelper.RegisterHotKeyEx(global::ZalveTec.MainWindow.Instance.Handle, GetHotKeyType(tag), value))
                 {
                     ShowPlaceText = true;
-                    m.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF5F56"));
-                    m.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF5F56"));
+                    textBox.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF5F56"));
+                    textBox.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF5F56"));
                 }
 
                 switch (tag)
@@ -922,10 +921,10 @@ namespace Zenvitor.ZalveTec.ViewModel
             // recorded is marked handled so its character is not typed into the box.
             if (args.Key == Key.Back)
             {
-                var m = args.Source as TextBox;
-                if (m != null)
+                var textBox = args.Source as TextBox;
+                if (textBox != null)
                 {
-                    m.Text = String.Empty;
+                    textBox.Text = String.Empty;
                     ChangeHotKeyStr(tag, String.Empty);
                 }
             }
@@ -1129,11 +1128,11 @@ namespace Zenvitor.ZalveTec.ViewModel
         {
             var soundCaptures = SettingHelper.GetAudioInputList();
             List<ComboBoxInfo> list = new List<ComboBoxInfo>();
-            foreach (var ss in soundCaptures)
+            foreach (var soundCapture in soundCaptures)
             {
                 ComboBoxInfo item = new ComboBoxInfo
                 {
-                    DisplayName = ss
+                    DisplayName = soundCapture
                 };
                 if (!list.Contains(item))
                 {
@@ -1145,13 +1144,13 @@ namespace Zenvitor.ZalveTec.ViewModel
 
         private List<ComboBoxInfo> InitCursor()
         {
-            var soundCaptures = SettingHelper.GetCursorVbList();
+            var cursorVisibilities = SettingHelper.GetCursorVbList();
             List<ComboBoxInfo> list = new List<ComboBoxInfo>();
-            foreach (var ss in soundCaptures)
+            foreach (var cursorVisibility in cursorVisibilities)
             {
                 ComboBoxInfo item = new ComboBoxInfo
                 {
-                    DisplayName = ss
+                    DisplayName = cursorVisibility
                 };
                 if (!list.Contains(item))
                 {
@@ -1339,9 +1338,9 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// off, and tips are not suppressed by ResetVipSetting. The dialog is modal and owned by
         /// the main window.
         /// </summary>
-        private void ShowTips<T>(T t1, T t2, SettingSource source)
+        private void ShowTips<T>(T newValue, T storedValue, SettingSource source)
         {
-            if (!t1.Equals(t2) && NeedShowTip(source) && ShowSettingTip)
+            if (!newValue.Equals(storedValue) && NeedShowTip(source) && ShowSettingTip)
             {
                 TipWindow tip = new TipWindow();
                 TipWindowViewModel model = new TipWindowViewModel(source);

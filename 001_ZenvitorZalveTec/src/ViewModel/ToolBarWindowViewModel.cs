@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Windows;
 using System.Windows.Media;
-using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Zenvitor.ZalveTec.Models;
 using System.Windows.Input;
 using Zenvitor.ZalveTec.NewModels;
-using GalaSoft.MvvmLight.Messaging;
-using Zenvitor.ZalveTec;
 using Zenvitor.ZalveTec.Localization;
 namespace Zenvitor.ZalveTec.ViewModel
 {
@@ -27,14 +22,14 @@ namespace Zenvitor.ZalveTec.ViewModel
         public SolidColorBrush OutRingColor
         {
             get { return outRingColor; }
-            set { Set(ref outRingColor, value, (nameof(OutRingColor))); }
+            set { Set(ref outRingColor, value, nameof(OutRingColor)); }
         }
 
         private SolidColorBrush innerRingColor;
         public SolidColorBrush InnerRingColor
         {
             get { return innerRingColor; }
-            set { Set(ref innerRingColor, value, (nameof(InnerRingColor))); }
+            set { Set(ref innerRingColor, value, nameof(InnerRingColor)); }
         }
 
         private SolidColorBrush innerElipseColor;

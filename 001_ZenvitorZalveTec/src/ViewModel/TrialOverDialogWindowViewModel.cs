@@ -1,9 +1,6 @@
 using GalaSoft.MvvmLight.Command;
 using System;
-using Zenvitor.ZalveTec.Controls;
 using Zenvitor.ZalveTec.AppClasses;
-using log4net;
-using System.Windows.Threading;
 
 namespace Zenvitor.ZalveTec.ViewModel
 {
@@ -26,7 +23,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             AccessCommand = new RelayCommand(AccessCommandImp);
         }
 
-        private void AutoClost_Tick(object sender, EventArgs e)
+        private void AutoClose_Tick(object sender, EventArgs e)
         {
 
         }

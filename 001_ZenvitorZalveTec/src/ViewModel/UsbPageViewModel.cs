@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Media;
 using System.Windows;
-using System.Windows.Media.TextFormatting;
 using GalaSoft.MvvmLight.Command;
-using log4net;
 using Zenvitor.ZalveTec.Localization;
 using Zenvitor.ZalveTec.Utils;
 using Zenvitor.ZalveTec.GroupControl;
@@ -185,13 +183,13 @@ namespace Zenvitor.ZalveTec.ViewModel
             }
         }
 
-        private void UsbControlChanged(bool obj)
+        private void UsbControlChanged(bool isRunning)
         {
             // The event may be raised off the UI thread; Invoke blocks the caller until the button
             // text is set.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                ButtonStr = obj ? LangEx.Get("openUSBDebuggingButton") : LangEx.Get("startControlButton");
+                ButtonStr = isRunning ? LangEx.Get("openUSBDebuggingButton") : LangEx.Get("startControlButton");
             });
         }
 
@@ -520,15 +518,15 @@ namespace Zenvitor.ZalveTec.ViewModel
             base.ChangeLang();
             // The text is split on '#' and empty pieces dropped: "A#B" gives name A and title B,
             // "A" gives name A with an empty title.
-            String[] str = LangEx.Get("usbDebuggingTips").Split(new char[] { '#' }).Where(o => !string.IsNullOrEmpty(o)).ToArray();
-            if (str.Length > 1)
+            String[] parts = LangEx.Get("usbDebuggingTips").Split(new char[] { '#' }).Where(o => !string.IsNullOrEmpty(o)).ToArray();
+            if (parts.Length > 1)
             {
-                PlugName = str[0];
-                Title = str[1];
+                PlugName = parts[0];
+                Title = parts[1];
             }
             else
             {
-                PlugName = str[0];
+                PlugName = parts[0];
                 Title = String.Empty;
             }
             Describe = LangEx.Get("easyAndroidControlFromPC");

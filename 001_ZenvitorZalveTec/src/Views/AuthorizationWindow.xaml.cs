@@ -1,5 +1,4 @@
 using System.Windows;
-using Zenvitor.ZalveTec.Localization;
 using Zenvitor.ZalveTec.ViewModel;
 
 namespace Zenvitor.ZalveTec.Views

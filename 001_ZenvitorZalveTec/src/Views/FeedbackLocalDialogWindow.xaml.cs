@@ -1,4 +1,3 @@
-using Zenvitor.ZalveTec.Controls;
 using Zenvitor.ZalveTec.ViewModel;
 using System.Windows;
 

@@ -25,12 +25,12 @@ namespace Zenvitor.ZalveTec.Views
 
         private PathGeometry borderGeometry = new PathGeometry();
 
-        public GuideDialogWindow(Window win, IList<GuideModel> g)
+        public GuideDialogWindow(Window win, IList<GuideModel> guideList)
         {
             InitializeComponent();
             this.coordinateRoot = win.Content as FrameworkElement;
             this.Owner = win;
-            guides = g;
+            guides = guideList;
             currentStep = 0;
             WindowStartupLocation = WindowStartupLocation.Manual;
 
@@ -84,17 +84,17 @@ namespace Zenvitor.ZalveTec.Views
         /// <param name="guide"></param>
         public void StartGuide(GuideModel guide)
         {
-            var c = guide.UserControl;
+            var target = guide.UserControl;
             // TransformToAncestor throws when root is not an ancestor of the target.
-            FrameworkElement root = coordinateRoot ?? (FrameworkElement)c.Parent;
-            var loc = c.TransformToAncestor(root).Transform(new Point(0, 0));
+            FrameworkElement root = coordinateRoot ?? (FrameworkElement)target.Parent;
+            var loc = target.TransformToAncestor(root).Transform(new Point(0, 0));
 
-            var geo = new RectangleGeometry { Rect = new Rect(0, 0, Width, Height) };
+            var windowGeometry = new RectangleGeometry { Rect = new Rect(0, 0, Width, Height) };
             // The union refills the previous step's hole, then the exclude cuts a rounded hole for
             // the current target, so only one control is uncovered at a time.
-            borderGeometry = Geometry.Combine(borderGeometry, geo, GeometryCombineMode.Union, null);
-            var geo1 = new RectangleGeometry { Rect = new Rect(loc.X, loc.Y, c.ActualWidth, c.ActualHeight), RadiusX = 4, RadiusY = 4 };
-            borderGeometry = Geometry.Combine(borderGeometry, geo1, GeometryCombineMode.Exclude, null);
+            borderGeometry = Geometry.Combine(borderGeometry, windowGeometry, GeometryCombineMode.Union, null);
+            var targetGeometry = new RectangleGeometry { Rect = new Rect(loc.X, loc.Y, target.ActualWidth, target.ActualHeight), RadiusX = 4, RadiusY = 4 };
+            borderGeometry = Geometry.Combine(borderGeometry, targetGeometry, GeometryCombineMode.Exclude, null);
             border.Clip = borderGeometry;
 
             InitHintControl(guide, loc);
@@ -116,9 +116,9 @@ namespace Zenvitor.ZalveTec.Views
             // IsNear puts the tip's left edge 10 left of the anchor; otherwise its right edge sits
             // 10 right of it. Example: anchor x 140, tip width 200 gives offset 190 and left -50,
             // which the clamp raises to 16.
-            var thirdOffset = guideModel.IsNear ? 10 : Math.Max(10, tipSize.Width - 10);
+            var anchorOffset = guideModel.IsNear ? 10 : Math.Max(10, tipSize.Width - 10);
 
-            double stepTipLeft = x - thirdOffset;
+            double stepTipLeft = x - anchorOffset;
             double stepTipTop = y - 4;
 
             // 防止溢出左侧窗口

@@ -147,7 +147,7 @@ namespace Zenvitor.ZalveTec.Views
         /// <summary>
         /// 二维码页面引导
         /// </summary>
-        private void InitQrcodePageGuide2()
+        private void InitQrCodeHelpGuide()
         {
             // Single step on qrHelp with the download QR codes; unlike the other tours it updates
             // no AppSettings counter.

@@ -11,12 +11,12 @@ namespace Zenvitor.ZalveTec.Views
         private static PushConnectedPage instance;
 
         /// <summary>
-        /// flag is true for a fresh connection (a new page, which opens the chooser), false on a
-        /// return to the page of the current share.
+        /// newConnection is true for a fresh connection (a new page, which opens the chooser), false
+        /// on a return to the page of the current share.
         /// </summary>
-        public static PushConnectedPage GetPushConnectedPageInstance(int deviceId, bool flag)
+        public static PushConnectedPage GetPushConnectedPageInstance(int deviceId, bool newConnection)
         {
-            if (flag || instance == null)
+            if (newConnection || instance == null)
             {
                 instance = new PushConnectedPage(deviceId);
             }

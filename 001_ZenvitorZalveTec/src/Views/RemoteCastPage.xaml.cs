@@ -1,5 +1,4 @@
 using Zenvitor.ZalveTec.ViewModel;
-using Window = System.Windows.Window;
 
 namespace Zenvitor.ZalveTec.Views
 {

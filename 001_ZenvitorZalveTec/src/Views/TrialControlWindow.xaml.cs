@@ -78,7 +78,7 @@ namespace Zenvitor.ZalveTec.Views
 
         }
 
-        private double GetHeightTopRight()
+        private double GetHeightTopBottom()
         {
             return System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height - System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height;
         }
@@ -103,7 +103,7 @@ namespace Zenvitor.ZalveTec.Views
                         // Adds back the taskbar's size in WPF units, e.g. a 60 px bottom taskbar
                         // at scale 1.5 moves the window down by 40.
                         Left = screenWidth - this.Width + GetWidthLeftRight() / DpiHelper.DpiScaleFactorX;
-                        Top = screenHeight - this.Height + GetHeightTopRight() / DpiHelper.DpiScaleFactorY;
+                        Top = screenHeight - this.Height + GetHeightTopBottom() / DpiHelper.DpiScaleFactorY;
                     break;
                 }
 

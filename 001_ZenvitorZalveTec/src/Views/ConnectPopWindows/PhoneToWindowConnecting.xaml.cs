@@ -1,15 +1,5 @@
 using Zenvitor.ZalveTec.ViewModel;
-using System.Drawing;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media;
-using System.Windows.Media.Animation;
-using Zenvitor.CommUtilities;
-using Brushes = System.Windows.Media.Brushes;
-using Button = System.Windows.Controls.Button;
-using FontStyle = System.Drawing.FontStyle;
-using MouseEventArgs = System.Windows.Input.MouseEventArgs;
-using Point = System.Windows.Point;
 
 namespace Zenvitor.ZalveTec.Views.ConnectPopWindows
 {
@@ -32,7 +22,7 @@ namespace Zenvitor.ZalveTec.Views.ConnectPopWindows
         }
 
         //保存上下边缘的高度
-        private double GetHeightTopRight()
+        private double GetHeightTopBottom()
         {
             return System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height - System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height;
         }
@@ -56,7 +46,7 @@ namespace Zenvitor.ZalveTec.Views.ConnectPopWindows
                 // Height + 40.
                 default:
                     this.Left = workW - this.Width + GetWidthLeftRight() / DpiHelper.DpiScaleFactorX;
-                    this.Top = workH - this.Height + GetHeightTopRight() / DpiHelper.DpiScaleFactorY;
+                    this.Top = workH - this.Height + GetHeightTopBottom() / DpiHelper.DpiScaleFactorY;
                     break;
             }
         }

@@ -1,5 +1,3 @@
-using ZalveTec;
-using Zenvitor.ZalveTec.Localization;
 using Zenvitor.ZalveTec.ViewModel;
 using System.Windows;
 using System.Windows.Input;
