@@ -22,8 +22,8 @@ namespace Zenvitor.ZalveTec
         /// <summary>
         /// Bonjour服务是否运行的标志。
         /// 监听<see cref="BonjourServiceRunningChanged"/>事件以检测该值的变化。
-        /// 使用 <see cref="AddBonjourServiceRunningObersver(EventHandler)"/>
-        /// 或 <see cref="RemoveBonjourServiceRunningObersver(EventHandler)"/>
+        /// 使用 <see cref="AddBonjourServiceRunningObserver(EventHandler)"/>
+        /// 或 <see cref="RemoveBonjourServiceRunningObserver(EventHandler)"/>
         /// 以添加或删除事件处理。
         /// </summary>
         public static bool BonjourServiceRunning
@@ -43,8 +43,8 @@ namespace Zenvitor.ZalveTec
 
         /// <summary>
         /// Bonjour服务是否在运行状态的标志变化事件。
-        /// 使用 <see cref="AddBonjourServiceRunningObersver(EventHandler)"/>
-        /// 或 <see cref="RemoveBonjourServiceRunningObersver(EventHandler)"/>
+        /// 使用 <see cref="AddBonjourServiceRunningObserver(EventHandler)"/>
+        /// 或 <see cref="RemoveBonjourServiceRunningObserver(EventHandler)"/>
         /// 以添加或删除事件处理。
         /// </summary>
         private static event EventHandler BonjourServiceRunningChanged = (b, d) => { };
@@ -53,11 +53,11 @@ namespace Zenvitor.ZalveTec
 
         /// <summary>
         /// 增加监听Bonjour服务是否在运行状态的标志事件。
-        /// 使用 <see cref="RemoveBonjourServiceRunningObersver(EventHandler)"/>
+        /// 使用 <see cref="RemoveBonjourServiceRunningObserver(EventHandler)"/>
         /// 移除监听。
         /// </summary>
         /// <param name="handler">Bonjour服务运行状态标志事件处理，不能为空。</param>
-        public static void AddBonjourServiceRunningObersver(EventHandler handler)
+        public static void AddBonjourServiceRunningObserver(EventHandler handler)
         {
             if (handler != null)
             {
@@ -72,7 +72,7 @@ namespace Zenvitor.ZalveTec
         /// 移除Bonjour服务是否在运行状态的标志事件监听。
         /// </summary>
         /// <param name="handler">Bonjour服务运行状态标志事件处理。</param>
-        public static void RemoveBonjourServiceRunningObersver(EventHandler handler)
+        public static void RemoveBonjourServiceRunningObserver(EventHandler handler)
         {
             BonjourServiceRunningChanged -= handler;
         }

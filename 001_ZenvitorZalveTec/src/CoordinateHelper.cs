@@ -17,7 +17,7 @@ namespace Zenvitor.ZalveTec
         /// Factors below 1.0, including zero and negatives, are ignored and the previous factor
         /// stays, so later division never divides by zero.
         /// </summary>
-        public static void Initalize(double dpiFactor)
+        public static void Initialize(double dpiFactor)
         {
             if (dpiFactor >= 1.0)
             {

@@ -44,7 +44,7 @@ namespace Zenvitor.ZalveTec
             {
                 Task.Factory.StartNew(new Func<Task>(async () =>
                         {
-                            PlugInJsonInfo plugInJsonInfo = JsonConvert.DeserializeObject<PlugInJsonInfo>(InitPlugInfoFormWeb());
+                            PlugInJsonInfo plugInJsonInfo = JsonConvert.DeserializeObject<PlugInJsonInfo>(InitPlugInfoFromJson());
                             foreach (PlugInfo plugInfo in plugInJsonInfo.Products)
                             {
                                 LocalizeLayout(plugInfo);
@@ -344,7 +344,7 @@ namespace Zenvitor.ZalveTec
             plug.Plug_name = plugLocalize.Name;
         }
 
-        private static string InitPlugInfoFormWeb()
+        private static string InitPlugInfoFromJson()
         {
             return JsonHelper.GetJsonInfo();
         }

@@ -723,7 +723,7 @@ namespace Zenvitor.ZalveTec
                             Name = LangEx.Get("screen") + (info.screen + 1).ToString(),
                             Screen = info.screen,
                             ThumbPath = GetStringByByte(info.thumb),
-                            ThumbSource = ImageHelper.GetThumbFormPath(GetStringByByte(info.thumb))
+                            ThumbSource = ImageHelper.GetThumbFromPath(GetStringByByte(info.thumb))
                         });
                     }
                     catch (Exception e)
@@ -749,7 +749,7 @@ namespace Zenvitor.ZalveTec
                             Name = GetStringByByte(info.window).Substring(0, index),
                             WindowName = GetStringByByte(info.window),
                             ThumbPath = GetStringByByte(info.thumb),
-                            ThumbSource = ImageHelper.GetThumbFormPath(GetStringByByte(info.thumb))
+                            ThumbSource = ImageHelper.GetThumbFromPath(GetStringByByte(info.thumb))
                         });
                     }
                     catch (Exception e)
@@ -804,7 +804,7 @@ namespace Zenvitor.ZalveTec
                     parentWindow.Topmost = false;
 
                     //for csdl problem: send w + h and window is normal , window rect is adaptive to the renderrect
-                    ViewModelLocator.Instance.Main.MinsizeMainWindow();
+                    ViewModelLocator.Instance.Main.MinimizeMainWindow();
                 });
             }
             else

@@ -94,7 +94,7 @@ namespace Zenvitor.ZalveTec
         /// <summary>
         /// 激活全部子窗口
         /// </summary>
-        public static void ActivateAllChildWIndow(IntPtr hwnd)
+        public static void ActivateAllChildWindow(IntPtr hwnd)
         {
             // Unlike the other lookups this matches every modal window except the given one, not
             // just those it owns.

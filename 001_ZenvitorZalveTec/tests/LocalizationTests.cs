@@ -20,7 +20,7 @@ namespace ZalveTec.Tests
         private static List<string> KeysInSource([CallerFilePath] string thisFile = "")
         {
             var src = Path.Combine(Path.GetDirectoryName(thisFile), "..", "src");
-            var pattern = new Regex(@"(?:LangEx\.Get|\bT|GetAuthorityFormWin)\(\s*""([^""]+)""");
+            var pattern = new Regex(@"(?:LangEx\.Get|\bT|GetAuthorityFromWin)\(\s*""([^""]+)""");
             return Directory.EnumerateFiles(src, "*.cs", SearchOption.AllDirectories)
                 .Where(f => !f.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar))
                 .SelectMany(f => pattern.Matches(File.ReadAllText(f)).Cast<Match>().Select(m => m.Groups[1].Value))

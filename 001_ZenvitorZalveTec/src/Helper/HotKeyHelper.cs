@@ -50,7 +50,7 @@ namespace Zenvitor.ZalveTec.Helper
         /// <summary>
         /// The action of each hotkey id registered so far.
         /// </summary>
-        public static IDictionary<int, HotKeyAction> currenHotKeys = new Dictionary<int, HotKeyAction>();
+        public static IDictionary<int, HotKeyAction> currentHotKeys = new Dictionary<int, HotKeyAction>();
 
         /// <summary>
         /// The key text registered under each id.
@@ -118,7 +118,7 @@ namespace Zenvitor.ZalveTec.Helper
                 return false;
             }
             registeredKeys[id] = keys;
-            currenHotKeys[id] = (HotKeyAction)id;
+            currentHotKeys[id] = (HotKeyAction)id;
             return true;
         }
 

@@ -40,7 +40,7 @@ namespace Zenvitor.ZalveTec.Helper
         /// A thumbnail image file read at once, so the file is not kept open; null when it
         /// cannot be read.
         /// </summary>
-        public static ImageSource GetThumbFormPath(string path)
+        public static ImageSource GetThumbFromPath(string path)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path))
             {

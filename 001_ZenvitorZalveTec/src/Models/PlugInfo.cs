@@ -92,13 +92,13 @@ namespace Zenvitor.ZalveTec.Models
             set { Set(ref plug_Downloading, value); }
         }
 
-        private double currentPrecent;
+        private double currentPercent;
 
         [JsonIgnore]
-        public double CurrentPrecent
+        public double CurrentPercent
         {
-            get { return currentPrecent; }
-            set { Set(ref currentPrecent, value); }
+            get { return currentPercent; }
+            set { Set(ref currentPercent, value); }
         }
     }
 }

@@ -46,7 +46,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         private ImageSource accountPressedImage;
         private ImageSource purchaseImage;
         private ImageSource vipImage;
-        private bool isExpandered;
+        private bool isExpanded;
 
         private List<ModuleChooseInfo> workSpaceList;
         private ModuleChooseInfo selectedItem;
@@ -244,19 +244,19 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// Collapsing the expander also hides the inner mask. This setter raises no change
         /// notification, so bindings do not see the new value.
         /// </summary>
-        public bool IsExpandered
+        public bool IsExpanded
         {
-            get { return isExpandered; }
+            get { return isExpanded; }
             set
             {
-                if (isExpandered != value)
+                if (isExpanded != value)
                 {
-                    if (isExpandered)
+                    if (isExpanded)
                     {
                         ShowMaskInner = false;
                     }
 
-                    isExpandered = value;
+                    isExpanded = value;
                 }
             }
         }
@@ -572,7 +572,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             int result = 1;
             if (ConnectionHelper.CanConnectMoreEquip)
             {
-                result = GetAuthorityFormWin("AppIsAllowMirror" , "");
+                result = GetAuthorityFromWin("AppIsAllowMirror" , "");
             }
             else
             {
@@ -587,7 +587,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// the dispatcher from ever running the dialog, so it would hang. Returns 1 when the dialog
         /// result is true and 0 otherwise, including when ShowDialog throws.
         /// </summary>
-        public int GetAuthorityFormWin(string key , string name)
+        public int GetAuthorityFromWin(string key , string name)
         {
             bool dialogClosed = false;
             bool result = false;
@@ -618,7 +618,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// Invoke returns once the async lambda reaches its first await, so the caller does not
         /// wait the 200 ms; child windows are activated before the main window is minimized.
         /// </summary>
-        public void MinsizeMainWindow()
+        public void MinimizeMainWindow()
         {
             Application.Current.Dispatcher.Invoke<Task>(new Func<Task>(async () =>
             {
@@ -640,7 +640,7 @@ namespace Zenvitor.ZalveTec.ViewModel
                 MainWindow.Instance.Activate();
                 try
                 {
-                    WindowManager.ActivateAllChildWIndow(MainWindow.Instance.Handle);
+                    WindowManager.ActivateAllChildWindow(MainWindow.Instance.Handle);
                 }
                 catch (Exception ex)
                 {
@@ -669,9 +669,9 @@ namespace Zenvitor.ZalveTec.ViewModel
         {
             if (msg.message == HotKeyHelper.WM_HOTKEY)
             {
-                // The hotkey id in wParam indexes currenHotKeys directly; an id missing from that
+                // The hotkey id in wParam indexes currentHotKeys directly; an id missing from that
                 // collection throws here rather than reaching the default branch.
-                switch (HotKeyHelper.currenHotKeys[msg.wParam.ToInt32()])
+                switch (HotKeyHelper.currentHotKeys[msg.wParam.ToInt32()])
                 {
                     case HotKeyAction.SimpleModeAction:
                         break;

@@ -28,12 +28,12 @@ namespace Zenvitor.ZalveTec.ViewModel
             set { Set(ref appName, value); }
         }
 
-        private string currenPushContent;
+        private string currentPushContent;
 
-        public string CurrenPushContent
+        public string CurrentPushContent
         {
-            get => currenPushContent;
-            set => Set(ref currenPushContent, value);
+            get => currentPushContent;
+            set => Set(ref currentPushContent, value);
         }
 
         public RelayCommand<object> CloseCommand { get; private set; }
@@ -68,7 +68,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         public PhoneToWindowConnectingViewModel()
         {
             WinLogo = ImageResFileHelper.GetMulianSvgImage("logo");
-            CurrenPushContent = LangEx.Get("Mirror");
+            CurrentPushContent = LangEx.Get("Mirror");
             AppName = global::ZalveTec.App.Name;
             CloseCommand = new RelayCommand<object>(CloseCommandImp);
             ShowMainWindowCommand = new RelayCommand(ShowMainWindowCommandImp);

@@ -729,7 +729,7 @@ namespace Zenvitor.ZalveTec.ViewModel
 
         public RelayCommand LockMirrorCodeCommand { get; private set; }
 
-        public RelayCommand CloseHsitoryConnectErrorCommand { get; private set; }
+        public RelayCommand CloseHistoryConnectErrorCommand { get; private set; }
         #endregion 命令
 
 
@@ -767,7 +767,7 @@ namespace Zenvitor.ZalveTec.ViewModel
 
             LockMirrorCodeCommand = new RelayCommand(LockMirrorCodeCommandImp);
 
-            CloseHsitoryConnectErrorCommand = new RelayCommand(CloseHistoryConnectErrorCommandImp);
+            CloseHistoryConnectErrorCommand = new RelayCommand(CloseHistoryConnectErrorCommandImp);
             ClearErrorCommand = new RelayCommand(ClearErrorCommandImp);
 
             InputEnabled = false;

@@ -279,7 +279,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             if (e.Error != null)
             {
                 log.Error(e.Error);
-                plugInfo.CurrentPrecent = 0d;
+                plugInfo.CurrentPercent = 0d;
                 plugInfo.Plug_Downloading = false;
                 WindowResult = false;
                 return;

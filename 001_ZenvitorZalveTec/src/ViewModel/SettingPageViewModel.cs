@@ -357,8 +357,8 @@ namespace Zenvitor.ZalveTec.ViewModel
         }
 
         /// <summary>
-        /// Holds the hotkey text being edited; ShotcutSettingCommandImp writes it, and
-        /// ShotcutSaveCommandImp reads it to register the key. ResetHotKeys rebuilds it from
+        /// Holds the hotkey text being edited; ShortcutSettingCommandImp writes it, and
+        /// ShortcutSaveCommandImp reads it to register the key. ResetHotKeys rebuilds it from
         /// AppSettings with simplemode added, so that key only exists here after the first reset.
         /// </summary>
         private Dictionary<string, string> hotKeys = new Dictionary<string, string>
@@ -450,19 +450,19 @@ namespace Zenvitor.ZalveTec.ViewModel
         public RelayCommand<object> ResetSettingCommand { get; private set; }
         public RelayCommand ResolutionHelpCommand { get; private set; }
         public RelayCommand VoiceSettingHelpCommand { get; private set; }
-        public RelayCommand<KeyEventArgs> ShotcutSettingCommand { get; private set; }
+        public RelayCommand<KeyEventArgs> ShortcutSettingCommand { get; private set; }
         public RelayCommand<KeyEventArgs> ChangeNameKeyDownCommand { get; private set; }
         public RelayCommand<TextCompositionEventArgs> ChangeNameTextInputCommand { get; private set; }
-        public RelayCommand<KeyEventArgs> ShotcutSaveCommand { get; private set; }
+        public RelayCommand<KeyEventArgs> ShortcutSaveCommand { get; private set; }
         public RelayCommand<MouseButtonEventArgs> VipSettingCommand { get; private set; }
         public RelayCommand<string> OpenFileDialogCommand { get; private set; }
         public RelayCommand<string> OpenFileDirCommand { get; private set; }
 
-        public RelayCommand<RoutedEventArgs> ShotcutAutoCompleteCommand { get; private set; }
+        public RelayCommand<RoutedEventArgs> ShortcutAutoCompleteCommand { get; private set; }
         /// <summary>
         /// 快捷键设置控件失去焦点时，自动取消设置
         /// </summary>
-        public RelayCommand ShotcutLostFocuseCommand { get; private set; }
+        public RelayCommand ShortcutLostFocusCommand { get; private set; }
 
         public RelayCommand<KeyboardFocusChangedEventArgs> KeyboardFocusCommand { get; private set; }
         public RelayCommand ChangeNameCommand { get; private set; }
@@ -538,13 +538,13 @@ namespace Zenvitor.ZalveTec.ViewModel
             ResetSettingCommand = new RelayCommand<object>(ResetSettingCommandImp);
             ResolutionHelpCommand = new RelayCommand(ResolutionHelpCommandImp);
             VoiceSettingHelpCommand = new RelayCommand(VoiceSettingHelpCommandImp);
-            ShotcutSettingCommand = new RelayCommand<KeyEventArgs>(ShotcutSettingCommandImp);
-            ShotcutSaveCommand = new RelayCommand<KeyEventArgs>(ShotcutSaveCommandImp);
+            ShortcutSettingCommand = new RelayCommand<KeyEventArgs>(ShortcutSettingCommandImp);
+            ShortcutSaveCommand = new RelayCommand<KeyEventArgs>(ShortcutSaveCommandImp);
             VipSettingCommand = new RelayCommand<MouseButtonEventArgs>(VipSettingCommandImp);
             OpenFileDialogCommand = new RelayCommand<string>(OpenFileDialogCommandImp);
             OpenFileDirCommand = new RelayCommand<string>(OpenFileDirCommandImp);
-            ShotcutAutoCompleteCommand = new RelayCommand<RoutedEventArgs>(ShotcutAutoCompleteCommandImp);
-            ShotcutLostFocuseCommand = new RelayCommand(ShotcutLostFocuseCommandImp);
+            ShortcutAutoCompleteCommand = new RelayCommand<RoutedEventArgs>(ShortcutAutoCompleteCommandImp);
+            ShortcutLostFocusCommand = new RelayCommand(ShortcutLostFocusCommandImp);
             KeyboardFocusCommand = new RelayCommand<KeyboardFocusChangedEventArgs>(KeyboardFocusCommandImp);
             ChangeNameCommand = new RelayCommand(ChangeNameCommandImp);
             SaveChangeNameCommand = new RelayCommand(SaveChangeNameCommandImp);
@@ -634,7 +634,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             ResetHotKeys((string)textBox.Tag);
         }
 
-        private void ShotcutLostFocuseCommandImp()
+        private void ShortcutLostFocusCommandImp()
         {
             Keyboard.ClearFocus();
         }
@@ -643,7 +643,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// Restores the saved value when editing is abandoned, unless the last save failed, in
         /// which case the conflict text stays visible.
         /// </summary>
-        private void ShotcutAutoCompleteCommandImp(RoutedEventArgs args)
+        private void ShortcutAutoCompleteCommandImp(RoutedEventArgs args)
         {
             if (ShowPlaceText)
             {
@@ -767,7 +767,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// fails, ShowPlaceText is set, the box turns red, and the bound property shows the
         /// conflict text instead of the combination.
         /// </summary>
-        private void ShotcutSaveCommandImp(KeyEventArgs args)
+        private void ShortcutSaveCommandImp(KeyEventArgs args)
         {
             var textBox = args.Source as TextBox;
             var tag = (string)textBox.Tag;
@@ -786,7 +786,7 @@ namespace Zenvitor.ZalveTec.ViewModel
                 {
                     case "topmost":
                         // ShowPlaceText stays true after a failure until a hotkey box gains focus
-                        // again, and while it is true ShotcutAutoCompleteCommandImp leaves the
+                        // again, and while it is true ShortcutAutoCompleteCommandImp leaves the
                         // conflict text in place.
                         HotKeyTopMost = ShowPlaceText ? LangEx.Get("SetQuickConflict") : value;
                         break;
@@ -846,7 +846,7 @@ namespace Zenvitor.ZalveTec.ViewModel
         /// 快捷键设置
         /// </summary>
         /// <param name="args">注册快捷键的按钮</param>
-        private void ShotcutSettingCommandImp(KeyEventArgs args)
+        private void ShortcutSettingCommandImp(KeyEventArgs args)
         {
             #region 快捷键注册逻辑
             string str = string.Empty;

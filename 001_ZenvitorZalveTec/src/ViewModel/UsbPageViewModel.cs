@@ -113,12 +113,12 @@ namespace Zenvitor.ZalveTec.ViewModel
             set { Set(ref canClickBtn, value); }
         }
 
-        private string groupCpntrolStr;
+        private string groupControlStr;
 
-        public string GroupCpntrolStr
+        public string GroupControlStr
         {
-            get { return groupCpntrolStr; }
-            set { Set(ref groupCpntrolStr, value); }
+            get { return groupControlStr; }
+            set { Set(ref groupControlStr, value); }
         }
 
 
@@ -142,7 +142,7 @@ namespace Zenvitor.ZalveTec.ViewModel
 
         public UsbPageViewModel()
         {
-            // Runs before the commands and images are set, so ButtonStr and GroupCpntrolStr are
+            // Runs before the commands and images are set, so ButtonStr and GroupControlStr are
             // written here and then again just below.
             ChangeLang();
 
@@ -153,7 +153,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             FuncImage1 = ImageResFileHelper.GetPngImage("usbControlImage", true);
             wifiControl = AppSettings.UseWifiControl;
             ButtonStr = LangEx.Get("startControlButton");
-            GroupCpntrolStr = LangEx.Get("groupCpntrolStr");
+            GroupControlStr = LangEx.Get("groupCpntrolStr");
 
             DelegateHelper.OnUsbControlChanged += UsbControlChanged;
             DelegateHelper.OnCloseUsb += CloseUsb;
@@ -534,7 +534,7 @@ namespace Zenvitor.ZalveTec.ViewModel
             HowToControlHyper = LangEx.Get("howToEnableUSBDebugging");
 
             ButtonStr = IsSingleMirrorModeActive() ? LangEx.Get("openUSBDebuggingButton") : LangEx.Get("startControlButton");
-            GroupCpntrolStr = LangEx.Get("groupCpntrolStr");
+            GroupControlStr = LangEx.Get("groupCpntrolStr");
         }
     }
 }

@@ -428,7 +428,7 @@ namespace ZalveTec
                 {
                     // Restoring to Normal also activates the child windows; a failure is logged
                     // and ignored.
-                    WindowManager.ActivateAllChildWIndow(MainWindow.Instance.Handle);
+                    WindowManager.ActivateAllChildWindow(MainWindow.Instance.Handle);
                 }
                 catch (Exception ex)
                 {
