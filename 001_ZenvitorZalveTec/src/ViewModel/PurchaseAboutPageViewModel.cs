@@ -474,18 +474,18 @@ namespace Zenvitor.ZalveTec.ViewModel
             {
                 int vipDiscount = 0;
                 int enterpriseDiscount = 0;
-                PurchaseLocalInfo info1 = new PurchaseLocalInfo();
-                PurchaseLocalInfo info2 = new PurchaseLocalInfo();
+                PurchaseLocalInfo monthlyInfo = new PurchaseLocalInfo();
+                PurchaseLocalInfo yearlyInfo = new PurchaseLocalInfo();
 
                 // Reads the shared cache rather than the dic argument. dic is only used for the
                 // count check.
-                PurchaseServiceHelper.purchaseInfos.TryGetValue(1, out info1);
-                PurchaseServiceHelper.purchaseInfos.TryGetValue(3, out info2);
+                PurchaseServiceHelper.purchaseInfos.TryGetValue(1, out monthlyInfo);
+                PurchaseServiceHelper.purchaseInfos.TryGetValue(3, out yearlyInfo);
 
                 double v1 = 0;
                 double v2 = 0;
-                double.TryParse(info1.AvgPrice, out v1);
-                double.TryParse(info2.AvgPrice, out v2);
+                double.TryParse(monthlyInfo.AvgPrice, out v1);
+                double.TryParse(yearlyInfo.AvgPrice, out v2);
 
                 if (v1 != 0 && v2 != 0)
                 {
@@ -494,13 +494,13 @@ namespace Zenvitor.ZalveTec.ViewModel
                     vipDiscount = (int)Math.Ceiling((v1 - v2) * 100 / v1);
                 }
 
-                PurchaseServiceHelper.purchaseInfos.TryGetValue(2, out info1);
-                PurchaseServiceHelper.purchaseInfos.TryGetValue(4, out info2);
+                PurchaseServiceHelper.purchaseInfos.TryGetValue(2, out monthlyInfo);
+                PurchaseServiceHelper.purchaseInfos.TryGetValue(4, out yearlyInfo);
 
                 v1 = 0;
                 v2 = 0;
-                double.TryParse(info1.AvgPrice, out v1);
-                double.TryParse(info2.AvgPrice, out v2);
+                double.TryParse(monthlyInfo.AvgPrice, out v1);
+                double.TryParse(yearlyInfo.AvgPrice, out v2);
 
                 if (v1 != 0 && v2 != 0)
                 {
